@@ -1,7 +1,7 @@
 using UnityEngine;
 using Triggers;
 using CustomLibrary;
-using Type = CustomLibrary.Type;
+using Type = CustomLibrary.DamageType;
 
 [AddComponentMenu("Triggers and actions/Actions/Lifepoints alter action")]
 public class LifepointsAlterAction : AbstractAction {

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
 using CustomLibrary;
-using Type = CustomLibrary.Type;
+using Type = CustomLibrary.DamageType;
 
 public class StaticTurretController : AbstractVulnerable, ILifeform
 {

@@ -29,6 +29,25 @@ namespace CustomLibrary {
         /// </summary>
         None // Daño evolutivo o algo que no le importe de donde viene
     }
+
+    /// <summary>
+    /// FX codes: the index of each effect prefab in FXManager.fxItems.
+    /// </summary>
+    public enum FXIndex
+    {
+        Explosion,
+        WaterNormal,
+        Spark,
+        Dust,
+        Hit,
+        Burn,
+        SmallBlue
+    }
+
+    public static class FxEnum
+    {
+        public const int WATER_NORMAL = (int) FXIndex.WaterNormal;
+    }
 }
 
 public enum GameSelectionMode

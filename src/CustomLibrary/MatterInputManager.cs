@@ -7,6 +7,12 @@ namespace CustomLibrary {
     * Each method does a check of the platform being used to decide how to handle the events received.
     */
     public class MatterInputManager {
+        public enum MatterInputType { Left, Right, Wheel }
+
+        public static bool IsThereInput(MatterInputType mouseInput) {
+            return IsThereInput((int) mouseInput);
+        }
+
         /**
          Returns true if there is input to be read on the 'mouseInput' button, which indicates:
          0 for the left button of the mouse
