@@ -20,7 +20,7 @@ public class ModalDialogAction : Triggers.AbstractAction
         if (quick)
             return true;
         // Only the first record for the current scene is used.
-        var m = GlobalControl.gcInstance.savedPlayerData.modalsPerScene.Where(c => c.sceneName == SceneManager.GetActiveScene().name).ToArray();
+        var m = GlobalControl.gcInstance.savedPlayerData.modalsPerScene.Where(c => c != null && c.sceneName == SceneManager.GetActiveScene().name).ToArray();
         if (m.Length > 0)
         {
             string[] keys = m[0].csvModalKeys.Split(',');
@@ -37,6 +37,12 @@ public class ModalDialogAction : Triggers.AbstractAction
                 }
             }
             m[0].csvModalKeys += m[0].csvModalKeys.Length > 0 ? "," + key : key;
+        }
+        else
+        {
+            // The scene's first dialog takes a free entry, to be saved with the rest.
+            var modals = GlobalControl.gcInstance.savedPlayerData.modalsPerScene;
+            modals[Array.FindIndex(modals, c => c == null || c.sceneName == "")] = new SceneUsedModals { sceneName = SceneManager.GetActiveScene().name, csvModalKeys = key };
         }
 
         if (!markOnly)

@@ -62,6 +62,35 @@ public class UIManager : MonoBehaviour {
 
     private float overloadFactor = 0;
     private Color overloadColor = new Color();
+
+    /// <summary>
+    /// Finds the player and the HUD under UISystem, and makes one hidden slot per usable powerup,
+    /// shown for the powerups enabled in the saved data. The menu has no player nor HUD.
+    /// </summary>
+    void Start() {
+        if (gameState == GameStates.MainMenu) {
+            return;
+        }
+
+        player = CustomLibrary.Helpers.GetCharacter();
+        deviceController = player.GetComponent<HexMatterDeviceController>();
+        HUDBase = transform.Find("HUD/HUDBase").gameObject;
+        HUDMatter = transform.Find("HUD/HUDMatter").gameObject;
+        uiLifePoints = transform.Find("HUD/LifePoints").GetComponent<Animator>();
+        uiMatterCounter = transform.Find("HUD/MatterCounter").GetComponent<Animator>();
+        uiMatterCounterSprite = uiMatterCounter.GetComponent<Image>();
+        uiGameSaved = transform.Find("HUD/GameSaved").GetComponent<Animator>();
+
+        PUslots_objs = new UIPowerupSlot[GlobalControl.gcInstance.usablePowerups.Length];
+        for (int i = 0; i < PUslots_objs.Length; i++) {
+            PUslots_objs[i] = Instantiate(powerupSlot, PUSlotContainer).GetComponent<UIPowerupSlot>();
+            PUslots_objs[i].slot = i;
+            PUslots_objs[i].gameObject.SetActive(false);
+            if (GlobalControl.gcInstance.savedPlayerData.enabledPowerups[i] != null) {
+                EnableUIPowerupSlot(i);
+            }
+        }
+    }
     
 	void Update () {
 		if (gameState == GameStates.InGame || gameState == GameStates.Paused || gameState == GameStates.MoveDisabled) {

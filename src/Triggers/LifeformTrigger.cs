@@ -19,6 +19,16 @@ namespace Triggers
         private bool thresholdReached;
         private ILifeform lifeform;
 
+        public override void Start() {
+            lifeform = GetComponent<ILifeform>();
+            base.Start();
+        }
+
+        private void Update() {
+            // A modifier of 0 changes nothing and returns the current health.
+            ValidateThreshold(lifeform.SetLifePoints(0, DamageType.None));
+        }
+
         /// <summary>
         /// Both comparisons are strict. With a threshold of 50, a health of exactly 50 reaches
         /// neither GreaterThan nor LessThan.
