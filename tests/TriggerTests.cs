@@ -1,0 +1,243 @@
+using CustomLibrary;
+using Triggers;
+using UnityEngine;
+using Xunit;
+
+public class TriggerTests {
+    static readonly Color Idle = new Color(0.067f, 0.882f, 0f), Lit = new Color(0f, 0.773f, 0.882f);
+
+    static T Zone<T>(string name, float x, float w = 100) where T : Component {
+        var go = Assets.Make(name, null, x, 32);
+        Assets.Box<BoxCollider2D>(go, w, 100, true);
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>A rune as the editor leaves it: two points and one trace.</summary>
+    static RuneTracer Runes() {
+        var r = Assets.Make("Runes").AddComponent<RuneTracer>();
+        r.pointsContainer = Assets.Make("Points", r.transform).transform;
+        Assets.Make("A", r.pointsContainer);
+        Assets.Make("B", r.pointsContainer, 50);
+        r.tracesContainer = Assets.Make("Traces", r.transform).transform;
+        Assets.Sprite(Assets.Make("Trace", r.tracesContainer));
+        r.customTracesContainer = Assets.Make("Custom", r.transform).transform;
+        return r;
+    }
+
+    [Fact]
+    public void Job21_KeyTriggerDoesAndUndoes() {
+        KeyTrigger any = null, all = null;
+        RuneTracer runes = null;
+        int done = 0, undone = 0;
+        Rig.Level(() => {
+            var multi = Assets.Make("Multi").AddComponent<MultiTrigger>();
+            multi.callableActions.AddListener(() => done++);
+            multi.callableUndoActions.AddListener(() => undone++);
+            any = Assets.Make("Any").AddComponent<KeyTrigger>();
+            any.keyCodes = new[] { KeyCode.E, KeyCode.R };
+            any.runes = runes = Runes();
+            all = Assets.Make("All").AddComponent<KeyTrigger>();
+            all.keyCodes = new[] { KeyCode.E, KeyCode.Q };
+            all.requireAllKeys = true;
+            any.composerMultitrigger = all.composerMultitrigger = multi;
+        });
+        var trace = runes.tracesContainer.GetChild(0).GetComponent<SpriteRenderer>();
+        Assert.Equal(Idle, trace.color);
+        Input.SetKey(KeyCode.R, true);
+        Input.SetKey(KeyCode.Q, true);
+        Rig.Frames(3);
+        Assert.True(any.actionsEnabled);
+        Assert.False(all.actionsEnabled);
+        Assert.Equal(Lit, trace.color);
+        Assert.Equal(0, done);
+        Input.SetKey(KeyCode.E, true);
+        Rig.Frames(3);
+        Assert.True(all.actionsEnabled);
+        Assert.Equal(1, done);
+        Input.SetKey(KeyCode.R, false);
+        Rig.Frames(3);
+        Assert.True(any.actionsEnabled);
+        Input.SetKey(KeyCode.E, false);
+        Rig.Frames(1);
+        Assert.False(any.actionsEnabled || all.actionsEnabled);
+        Assert.Equal((1, 1), (done, undone));
+        Assert.Equal(Idle, trace.color);
+    }
+
+    [Fact]
+    public void Job21_ColliderTriggerTimedUndoAndPerpetual() {
+        ColliderTrigger timed = null, perpetual = null, own = null, foreign = null;
+        var player = Rig.Level(() => {
+            timed = Zone<ColliderTrigger>("Timed", 0);
+            timed.time = 1;
+            perpetual = Zone<ColliderTrigger>("Perpetual", 0);
+            perpetual.perpetual = true;
+            own = Zone<ColliderTrigger>("Own", 0);
+            foreign = Zone<ColliderTrigger>("Foreign", 0);
+            foreign.colliderToEval = Assets.Box<BoxCollider2D>(Assets.Make("Far", null, 900, 500), 10, 10);
+        });
+        own.colliderToEval = player.GetComponent<Collider2D>();
+        Assert.True(timed.actionsEnabled && perpetual.actionsEnabled && own.actionsEnabled);
+        Assert.False(foreign.actionsEnabled);
+        Rig.Seconds(0.9f);
+        Assert.True(timed.actionsEnabled);
+        Rig.Seconds(0.15f);
+        Assert.False(timed.actionsEnabled);
+        player.transform.position = new Vector3(400, 32);
+        Rig.Frames(2);
+        Assert.False(own.actionsEnabled);
+        Assert.True(perpetual.actionsEnabled);
+    }
+
+    [Fact]
+    public void Job21_PickUpTriggerRespawnsOrIsDestroyed() {
+        PickUpTrigger respawning = null, once = null;
+        int taken = 0;
+        var player = Rig.Level(() => {
+            respawning = Zone<PickUpTrigger>("Respawning", 300, 30);
+            respawning.respawn = 2;
+            respawning.callableActions.AddListener(() => taken++);
+            once = Zone<PickUpTrigger>("Once", 600, 30);
+        });
+        player.transform.position = new Vector3(300, 32);
+        Rig.Frames(1);
+        Assert.Equal(1, taken);
+        Assert.False(respawning.gameObject.activeSelf);
+        player.transform.position = new Vector3(0, 32);
+        Rig.Seconds(1.9f);
+        Assert.False(respawning.gameObject.activeSelf);
+        Rig.Seconds(0.15f);
+        Assert.True(respawning.gameObject.activeSelf);
+        player.transform.position = new Vector3(300, 32);
+        Rig.Frames(1);
+        Assert.Equal(2, taken);
+        player.transform.position = new Vector3(600, 32);
+        Rig.Frames(1);
+        Assert.True(once == null);
+    }
+
+    [Fact]
+    public void Issue8_LifeformTriggerFollowsHealth() {
+        BreakableController wall = null;
+        SpriteRenderer cracks = null;
+        Rig.Level(() => {
+            var go = Assets.Make("Wall", null, 300, 100);
+            Assets.Box<BoxCollider2D>(go, 50, 100);
+            go.AddComponent<AudioSource>();
+            wall = go.AddComponent<BreakableController>();
+            cracks = Assets.Sprite(go);
+            cracks.enabled = false;
+            Assets.Set(go.AddComponent<SetActiveAction>(), "_rendererToEnable", cracks);
+            var trigger = go.AddComponent<LifeformTrigger>();
+            trigger.comparison = Comparator.LessThan;
+            trigger.threshold = 50;
+        });
+        Rig.Frames(3);
+        Assert.False(cracks.enabled);
+        wall.SetLifePoints(-160, DamageType.Explosion);
+        Rig.Frames(1);
+        Assert.True(cracks.enabled);
+        // 16 points a second back from 40: still below 50 after 0.5 s, above after 0.7 s.
+        Rig.Seconds(0.5f);
+        Assert.True(cracks.enabled);
+        Rig.Seconds(0.2f);
+        Assert.False(cracks.enabled);
+    }
+
+    static ItemsSpawnerController Spawner(string name, float x, float y, float force) {
+        var s = Assets.Make(name, null, x, y).AddComponent<ItemsSpawnerController>();
+        s.force = force;
+        var sphere = Assets.Prefab("Sphere");
+        sphere.layer = Assets.Lifeform;
+        sphere.AddComponent<Rigidbody2D>();
+        Assets.Box<CircleCollider2D>(sphere, 30, 30);
+        sphere.AddComponent<AudioSource>();
+        sphere.AddComponent<SphereRockController>().whatIsGround = 1 << Assets.LevelGeometry;
+        s.itemToSpawn = sphere;
+        return s;
+    }
+
+    /// <summary>Puts the pointer on a world point (z = 0) for the main camera.</summary>
+    static void Point(Vector3 w) {
+        var cam = Camera.main;
+        var p = cam.transform.position;
+        float k = Screen.height / (2 * -p.z * (float)System.Math.Tan(cam.fieldOfView * Mathf.Deg2Rad / 2));
+        Input.SetMousePosition(new Vector3(Screen.width / 2 + (w.x - p.x) * k, Screen.height / 2 + (w.y - p.y) * k));
+    }
+
+    [Fact]
+    public void Job22_SphereSocketTakesOnlyItsOwnItem() {
+        ItemsSpawnerController own = null, foreign = null;
+        SphereSocketTrigger socket = null;
+        SpriteRenderer lamp = null;
+        Rig.Level(() => {
+            // Launched right at 150 a second, the own item falls from 150 into the socket at x 300.
+            own = Spawner("Own", 240, 150, 7500);
+            own.spawnTimeOffset = 0.2f;
+            own.reSpawnTime = 0.3f;
+            foreign = Spawner("Foreign", 300, 100, 5000);
+            var go = Assets.Make("Socket", null, 300, 20);
+            Assets.Box<BoxCollider2D>(go, 40, 40, true);
+            go.AddComponent<AudioSource>();
+            lamp = Assets.Sprite(go);
+            Assets.Set(go.AddComponent<SetActiveAction>(), "_rendererToEnable", lamp);
+            socket = go.AddComponent<SphereSocketTrigger>();
+            socket.audioClips = Assets.Clips(2);
+            socket.linkToController = own;
+        });
+        Rig.Seconds(0.45f);
+        Assert.Null(own.currentSpawnedItem);
+        Assert.True(foreign.currentSpawnedItem.transform.position.x > 330);
+        Assert.False(socket.actionsEnabled);
+        Rig.Seconds(0.7f);
+        var item = own.currentSpawnedItem;
+        Assert.True(socket.actionsEnabled && socket.itemAttached);
+        Assert.False(lamp.enabled);
+        Assert.True(Vector3.Distance(item.transform.position, socket.transform.position) < 0.5f);
+        Point(socket.transform.position + Vector3.up * 17);
+        Input.SetMouseButton(1, true);
+        Rig.Frames(1);
+        Input.SetMouseButton(1, false);
+        Assert.False(socket.actionsEnabled || item.activeSelf);
+        Assert.True(lamp.enabled);
+        Rig.Seconds(0.35f);
+        Assert.True(item.activeSelf);
+        Rig.Seconds(0.6f);
+        Assert.True(socket.itemAttached);
+        item.GetComponent<ILifeform>().SetLifePoints(-100, DamageType.Crush);
+        Assert.False(socket.actionsEnabled || item.activeSelf);
+        Assert.True(lamp.enabled);
+    }
+
+    [Fact]
+    public void Job23_WeightButtonPressedAndReleased() {
+        WeightButtonCtrl ctrl = null;
+        SpriteRenderer lamp = null;
+        Rig.Level(() => {
+            var go = Assets.Make("WeightButton");
+            go.AddComponent<AudioSource>();
+            lamp = Assets.Sprite(go);
+            Assets.Set(go.AddComponent<SetActiveAction>(), "_rendererToEnable", lamp);
+            ctrl = go.AddComponent<WeightButtonCtrl>();
+            ctrl.audioClips = Assets.Clips(2);
+            var button = Assets.Make("Button", go.transform, 60, 80);
+            button.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            button.AddComponent<SpringJoint2D>();
+            ctrl.button = Assets.Box<BoxCollider2D>(button, 30, 10);
+            // The sensor also covers the player, who must not count.
+            var sensor = Assets.Make("Sensor", go.transform, 30, 20);
+            Assets.Box<BoxCollider2D>(sensor, 100, 10, true);
+            sensor.AddComponent<WeightButtonMsg>().buttonCtrl = ctrl;
+        });
+        Assert.True(lamp.enabled);
+        ctrl.button.transform.localPosition = new Vector3(60, 22);
+        Rig.Frames(1);
+        Assert.True(ctrl.actionsEnabled);
+        Assert.False(lamp.enabled);
+        Assert.True(ctrl.GetComponent<AudioSource>().isPlaying);
+        ctrl.button.transform.localPosition = new Vector3(60, 80);
+        Rig.Frames(1);
+        Assert.False(ctrl.actionsEnabled);
+        Assert.True(lamp.enabled);
+    }
+}
