@@ -6,32 +6,11 @@ using Xunit;
 public class HazardTests {
     static int ActiveFx(FXIndex fx) => GameObject.Find("FX/" + fx + " pool").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf);
 
-    // The death liquid as lvl1 wires it.
-    static DeathLiquidController Liquid(float x, float y, float w, float h) {
-        var liquid = Assets.Make("DeathLiquid", null, x, y, Assets.LevelGeometry, "DeathLiquid");
-        Assets.Sprite(liquid).size = new Vector2(w, h);
-        Assets.Box<BoxCollider2D>(liquid, w, h, true);
-        var c = liquid.AddComponent<DeathLiquidController>();
-        c.levelOnly = 1 << Assets.LevelGeometry;
-        Assets.Set(c, "sound", Assets.Make("Sound", liquid.transform).AddComponent<AudioSource>());
-        BoxCollider2D Zone() {
-            var z = Assets.Make("Zone", liquid.transform);
-            z.AddComponent<BuoyancyEffector2D>();
-            var b = Assets.Box<BoxCollider2D>(z, 1, 1, true);
-            b.usedByEffector = true;
-            return b;
-        }
-        c.playerCollider = Zone();
-        c.bodiesCollider = Zone();
-        c.matterCollider = Zone();
-        return c;
-    }
-
     [Fact]
     public void Job26_DeathLiquidSplashesDrownsAndSizesItsZones() {
         DeathLiquidController liquid = null;
         var player = Rig.Level(() => {
-            liquid = Liquid(0, 20, 200, 80);
+            liquid = Assets.DeathLiquid(0, 20, 200, 80);
             liquid.flowDirection = -1;
             liquid.flowIntensity = 0.1f;
         });
@@ -79,30 +58,13 @@ public class HazardTests {
         Assert.Equal(GameStates.MoveDisabled, Helpers.GetUIManager().gameState);
     }
 
-    // A turret and its laser beam as lvl1 wires them.
-    static StaticTurretController Turret(float x, float y) {
-        var turret = Assets.Make("Turret", null, x, y, Assets.Lifeform);
-        Assets.Sprite(turret);
-        Assets.Box<CircleCollider2D>(turret, 32, 32);
-        var c = turret.AddComponent<StaticTurretController>();
-        c.turretRotate = Assets.Make("Head", turret.transform).transform;
-        c.rateOfFire = 1;
-        c.fromAngle = 180;
-        var beam = Assets.Prefab("LaserBeam");
-        beam.tag = "Projectile";
-        Assets.Sprite(beam).size = new Vector2(50, 6);
-        beam.AddComponent<LaserBeamController>().whatToHit = (1 << Assets.LevelGeometry) | (1 << Assets.PlayerLayer) | (1 << Assets.Lifeform);
-        c.bullet = beam;
-        return c;
-    }
-
     [Fact]
     public void Job28_TurretBeamDestroysTheTurretInTheWayThenHitsThePlayer() {
         StaticTurretController turret = null, shield = null;
         var player = Rig.Level(() => {
-            turret = Turret(400, 150);
+            turret = Assets.Turret(400, 150);
             // On the line to the player, not firing, one beam's damage from death.
-            shield = Turret(200, 91);
+            shield = Assets.Turret(200, 91);
             shield.rateOfFire = 0;
             Assets.Set(shield, "_lifePoints", turret.damage);
         });
@@ -121,12 +83,12 @@ public class HazardTests {
     public void Job28_TurretHoldsFireWhenHiddenBlockedOrOutOfAngleAndShocksWhoComesNear() {
         StaticTurretController near = null;
         var player = Rig.Level(() => {
-            Turret(300, 150);
+            Assets.Turret(300, 150);
             Assets.Ground(200, 100, 20, 100, "Wall");
-            Turret(-300, 150).toAngle = 270;
-            Turret(-1000, 150);
+            Assets.Turret(-300, 150).toAngle = 270;
+            Assets.Turret(-1000, 150);
             // Not firing; the player walks into its shock radius.
-            near = Turret(150, 32);
+            near = Assets.Turret(150, 32);
             near.rateOfFire = 0;
         });
         player.healPoints = 0;
@@ -173,15 +135,8 @@ public class HazardTests {
             bomb = Bomb(300, 100, true);
             high = Bomb(600, 250, false);
             low = Bomb(700, 100, false);
-            spawner = Assets.Make("Spawner", null, 300, 600).AddComponent<ItemsSpawnerController>();
+            spawner = Assets.Spawner("Spawner", 300, 600);
             spawner.reSpawnTime = 0.5f;
-            var rock = Assets.Prefab("Rock");
-            rock.layer = Assets.Lifeform;
-            rock.AddComponent<Rigidbody2D>();
-            Assets.Box<CircleCollider2D>(rock, 30, 30);
-            rock.AddComponent<AudioSource>();
-            rock.AddComponent<SphereRockController>().whatIsGround = 1 << Assets.LevelGeometry;
-            spawner.itemToSpawn = rock;
         });
         Rig.Seconds(0.3f);
         Assert.True(bomb == null);

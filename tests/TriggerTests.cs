@@ -144,27 +144,6 @@ public class TriggerTests {
         Assert.False(cracks.enabled);
     }
 
-    static ItemsSpawnerController Spawner(string name, float x, float y, float force) {
-        var s = Assets.Make(name, null, x, y).AddComponent<ItemsSpawnerController>();
-        s.force = force;
-        var sphere = Assets.Prefab("Sphere");
-        sphere.layer = Assets.Lifeform;
-        sphere.AddComponent<Rigidbody2D>();
-        Assets.Box<CircleCollider2D>(sphere, 30, 30);
-        sphere.AddComponent<AudioSource>();
-        sphere.AddComponent<SphereRockController>().whatIsGround = 1 << Assets.LevelGeometry;
-        s.itemToSpawn = sphere;
-        return s;
-    }
-
-    /// <summary>Puts the pointer on a world point (z = 0) for the main camera.</summary>
-    static void Point(Vector3 w) {
-        var cam = Camera.main;
-        var p = cam.transform.position;
-        float k = Screen.height / (2 * -p.z * (float)System.Math.Tan(cam.fieldOfView * Mathf.Deg2Rad / 2));
-        Input.SetMousePosition(new Vector3(Screen.width / 2 + (w.x - p.x) * k, Screen.height / 2 + (w.y - p.y) * k));
-    }
-
     [Fact]
     public void Job22_SphereSocketTakesOnlyItsOwnItem() {
         ItemsSpawnerController own = null, foreign = null;
@@ -172,18 +151,14 @@ public class TriggerTests {
         SpriteRenderer lamp = null;
         Rig.Level(() => {
             // Launched right at 150 a second, the own item falls from 150 into the socket at x 300.
-            own = Spawner("Own", 240, 150, 7500);
+            own = Assets.Spawner("Own", 240, 150);
+            own.force = 7500;
             own.spawnTimeOffset = 0.2f;
             own.reSpawnTime = 0.3f;
-            foreign = Spawner("Foreign", 300, 100, 5000);
-            var go = Assets.Make("Socket", null, 300, 20);
-            Assets.Box<BoxCollider2D>(go, 40, 40, true);
-            go.AddComponent<AudioSource>();
-            lamp = Assets.Sprite(go);
-            Assets.Set(go.AddComponent<SetActiveAction>(), "_rendererToEnable", lamp);
-            socket = go.AddComponent<SphereSocketTrigger>();
-            socket.audioClips = Assets.Clips(2);
-            socket.linkToController = own;
+            foreign = Assets.Spawner("Foreign", 300, 100);
+            foreign.force = 5000;
+            socket = Assets.Socket(300, 20, own);
+            lamp = socket.GetComponent<SpriteRenderer>();
         });
         Rig.Seconds(0.45f);
         Assert.Null(own.currentSpawnedItem);
@@ -194,7 +169,7 @@ public class TriggerTests {
         Assert.True(socket.actionsEnabled && socket.itemAttached);
         Assert.False(lamp.enabled);
         Assert.True(Vector3.Distance(item.transform.position, socket.transform.position) < 0.5f);
-        Point(socket.transform.position + Vector3.up * 17);
+        Aim.At(socket.transform.position.x, socket.transform.position.y + 17);
         Input.SetMouseButton(1, true);
         Rig.Frames(1);
         Input.SetMouseButton(1, false);
