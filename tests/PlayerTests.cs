@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using CustomLibrary;
 using Triggers;
 using UnityEngine;
@@ -169,6 +171,9 @@ public class PlayerTests {
         Assert.Equal(62, cam.position.y, 0.01);
     }
 
+    /// <summary>What the stand-in keeps of a value that the game only sets.</summary>
+    static T Hidden<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
     [Fact]
     public void Job14_AimFlipsAndHexCursorSnaps() {
         var p = Aim.Level();
@@ -179,12 +184,13 @@ public class PlayerTests {
         Rig.Frames(1);
         Assert.False(p.facingRight);
         Assert.Equal(-1, p.transform.localScale.x);
-        Assert.Equal(-104, line.GetPosition(1).x, 0.05);
-        Assert.Equal(100, line.GetPosition(1).y, 0.05);
+        var end = Hidden<Vector3[]>(line, "positions")[1];
+        Assert.Equal(-104, end.x, 0.05);
+        Assert.Equal(100, end.y, 0.05);
         Assert.Equal(-108, hex.transform.position.x, 0.01);
         Assert.Equal(2.5f * Aim.Row, hex.transform.position.y, 0.01);
         Assert.Equal(Color.green, hex.GetComponent<SpriteRenderer>().color);
-        Assert.Equal(Helpers.GetCurrentPowerup().powerupColor, line.material.color);
+        Assert.Equal(Helpers.GetCurrentPowerup().powerupColor, Hidden<Dictionary<string, Color>>(line.material, "colors")["_Color"]);
 
         // right, into the ground: the body turns back; no matter there, red
         Aim.At(80, -30);
@@ -193,7 +199,7 @@ public class PlayerTests {
         Assert.Equal(72, hex.transform.position.x, 0.01);
         Assert.Equal(-Aim.Row, hex.transform.position.y, 0.01);
         Assert.Equal(Color.red, hex.GetComponent<SpriteRenderer>().color);
-        Assert.Equal(0.001f, line.material.color.a, 0.0001);
+        Assert.Equal(0.001f, Hidden<Dictionary<string, Color>>(line.material, "colors")["_Color"].a, 0.0001);
         // the player's own body is no free spot either
         Aim.At(2, 40);
         Rig.Frames(1);

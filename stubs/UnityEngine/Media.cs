@@ -136,9 +136,7 @@ namespace UnityEngine {
 
     public class Material : Object {
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetColor(string name, Color value) => colors[name] = value;
-        public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : Color.white;
     }
 
     public class Renderer : Component {
@@ -176,7 +174,6 @@ namespace UnityEngine {
     public class LineRenderer : Renderer {
         Vector3[] positions = new Vector3[2];
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
     }
 
     public class TrailRenderer : Renderer {

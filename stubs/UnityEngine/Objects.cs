@@ -242,8 +242,6 @@ namespace UnityEngine {
             if (routine != null) routine.done = true;
         }
 
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
-
         /// <summary>Calls the method after time scaled seconds, even while the object is inactive.</summary>
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
 
@@ -297,7 +295,6 @@ namespace UnityEngine {
         }
 
         public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
-        public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
 
         public Vector3 lossyScale => parentField == null ? _localScale : Vector3.Scale(parentField.lossyScale, _localScale);

@@ -16,7 +16,6 @@ namespace UnityEngine.Events {
     public class UnityEvent : UnityEventBase {
         List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         public void Invoke() {
             foreach (var call in listeners.ToArray()) call();
