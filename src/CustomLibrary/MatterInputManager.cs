@@ -7,7 +7,7 @@ namespace CustomLibrary {
     * Each method does a check of the platform being used to decide how to handle the events received.
     */
     public class MatterInputManager {
-        public enum MatterInputType { Left, Right, Wheel }
+        public enum MatterInputType { Left, Right }
 
         public static bool IsThereInput(MatterInputType mouseInput) {
             return IsThereInput((int) mouseInput);
