@@ -15,9 +15,8 @@ public class AimActionsController : MonoBehaviour {
 			if (hTag != null) {
 				var hTagItem = hTag.GetComponent<CustomLibrary.IGameItem>();
 				var hTagTrig = hTag.GetComponent<Triggers.SphereSocketTrigger>();
+				currentTrigger = null;
 				if (hTagItem != null && hTagItem.PoolController != null) {
-				  	// currentTrigger is kept between frames, so a hit with neither component
-				  	// reuses the previous trigger.
 				  	currentTrigger = hTagItem.PoolController.trigger;   
 				} else if (hTagTrig != null) {
 					currentTrigger = hTagTrig;

@@ -32,6 +32,7 @@ public class BreakableController : AbstractVulnerable, ILifeform {
 
 	public float SetLifePoints(float modifier, DamageType damageType) {
 
+		if (_lifePoints <= 0) return 0;
 		_lifePoints = Mathf.Clamp(_lifePoints + GetDamageFactor(modifier, damageType), 0, _maxLifePoints);
 		
 		if(_lifePoints <= 0) {

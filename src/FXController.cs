@@ -58,6 +58,7 @@ public class FXController : MonoBehaviour, IFx {
                 _animator.SetInteger("option", defaultAnimation);
             }
         }
+        _grounded = false;
 
         if (useParticleSystem) {
             _particles.Play();

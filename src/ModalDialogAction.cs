@@ -29,10 +29,9 @@ public class ModalDialogAction : Triggers.AbstractAction
                 keys = new string[0];
             for (int i = 0; i < keys.Length; i++)
             {
-                // Already shown this level: the key is still appended and no dialog opens.
+                // Already shown this level: the key is recorded once and no dialog opens.
                 if (keys[i] == key)
                 {
-                    m[0].csvModalKeys += m[0].csvModalKeys.Length > 0 ? "," + key : key;
                     return true;
                 }
             }

@@ -124,6 +124,7 @@ public class StaticTurretController : AbstractVulnerable, ILifeform
 
 public float SetLifePoints(float modifier, DamageType damageType)
 	{
+		if(_lifePoints <= 0) return 0;
 		// Hard linit life points size then apply possible damage factors 
 		_lifePoints = Mathf.Clamp(_lifePoints + GetDamageFactor(modifier, damageType), 0, _maxLifePoints);
 		// The clamp keeps healing from exceeding the starting life points.

@@ -28,7 +28,7 @@ public class WeightButtonCtrl : AbstractTrigger
         if(perpetual || time >= 1)
         if(actionsEnabled){
             // A drop of more than 0.1 per step counts as pressed; the button is frozen there.
-            if((prevPos - button.transform.position).y < -0.1f){
+            if((prevPos - button.transform.position).y > 0.1f){
                 _spring.enabled = false;
                 _rb.bodyType = RigidbodyType2D.Kinematic;
                 _rb.velocity = Vector2.zero; 

@@ -23,6 +23,9 @@ public class FXTests {
         Assert.All(pool, t => Assert.False(t.gameObject.activeSelf));
 
         var code = (int)FXIndex.Spark;
+        // the first copy, placed grounded, plays its off-floor state when used again in the air
+        pool[0].GetComponent<FXController>().offFloorAnimation = 1;
+        pool[0].GetComponent<Animator>().AddState("InAir", 1, "option=1");
         var rot = Quaternion.Euler(0, 0, 30);
         var placed = fx.InstantiateFX(code, new Vector3(50, 60), null, true, rot);
         var follower = fx.InstantiateFX(code, new Vector3(-50, 60), player.transform);
@@ -36,7 +39,9 @@ public class FXTests {
         // The prefab's effect ends after 0.5 s with selfDestruct.
         Rig.Seconds(0.6f);
         Assert.All(pool, t => Assert.False(t.gameObject.activeSelf));
-        Assert.NotNull(fx.InstantiateFX(code, Vector3.zero));
+        Assert.Same(placed, fx.InstantiateFX(code, new Vector3(0, 300)));
+        Rig.Frames(1);
+        Assert.True(placed.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("InAir"));
 
         var burstFx = bursts.InstantiateFX(0, new Vector3(100, 50));
         Rig.Seconds(0.9f);

@@ -90,12 +90,16 @@ public class HazardTests {
             // Not firing; the player walks into its shock radius.
             near = Assets.Turret(150, 32);
             near.rateOfFire = 0;
+            // Far off: a turret shocked to death by the one beside it dies once.
+            Assets.Set(Assets.Turret(-1500, 150), "_lifePoints", 1e6f);
+            Assets.Turret(-1480, 150).gameObject.AddComponent<Triggers.LifeformTrigger>();
         });
         player.healPoints = 0;
         Assets.Set(player, "_electroShockDamageTake", 0.1f);
         for (int i = 0; i < 75; i++) {
             Rig.Frames(1);
             Assert.Null(GameObject.Find("LaserBeam(Clone)"));
+            Assert.True(ActiveFx(FXIndex.SmallBlue) <= 1);
         }
         Input.SetAxis("Horizontal", 1);
         for (int i = 0; i < 50 && player.lifePoints == 100; i++) Rig.Frames(1);

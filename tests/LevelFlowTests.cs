@@ -82,8 +82,8 @@ public class LevelFlowTests {
             d.SceneID = savedScene ?? Scene;
             d.currentCheckpoint = 1;
             d.savedCheckpoints = new[] { true, true };
-            replay = Assets.Make("Replay", null, 0, 900).AddComponent<ColliderTrigger>();
             cps = Checkpoints(0, 600);
+            replay = Assets.Make("Replay", null, 0, 900).AddComponent<ColliderTrigger>();
             cps[1].enableTriggers = new[] { replay };
         }, 300);
         Start(null);
@@ -211,7 +211,7 @@ public class LevelFlowTests {
         Assert.False(modal.gameObject.activeSelf);
         cps[0].SaveCheckpoint();
         var entry = Saved().modalsPerScene.Single(m => m.sceneName == Scene);
-        Assert.Contains("intro", entry.csvModalKeys.Split(','));
+        Assert.Equal("intro", entry.csvModalKeys);
         Assert.True(IOManager.Load(0));
     }
 }

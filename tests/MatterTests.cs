@@ -207,10 +207,13 @@ public class MatterTests {
 
     [Fact]
     public void Job20_Zones() {
-        var p = Aim.Level(() => {
+        Rig.Load(() => {
+            // made before the player, whose device sets the limit that the zone restores
             var zone = Assets.Make("OverloadZone", null, 200, 32);
             Assets.Box<BoxCollider2D>(zone, 60, 100, true);
             zone.AddComponent<OverloadZoneController>().fixedOverload = 8;
+            Assets.LevelCore(0, 32);
+            Assets.Ground(0, -50, 2000, 100);
             var field = Assets.Make("NoMatterZone", null, -200, 100);
             field.AddComponent<Animator>();
             var inhibitor = field.AddComponent<NoMatterZoneController>();
@@ -220,7 +223,8 @@ public class MatterTests {
             inhibitor.hexShield.AddComponent<Light2D>();
             field.AddComponent<KeyTrigger>();
         });
-        var device = p.GetComponent<HexMatterDeviceController>();
+        Rig.Seconds(4);
+        var device = GlobalControl.gcInstance.player.GetComponent<HexMatterDeviceController>();
         var inside = Aim.Place(-216, 2 * R);
         var outside = Aim.Place(-360, 2 * R);
         Rig.Seconds(1);

@@ -125,6 +125,9 @@ public class TriggerTests {
             Assets.Box<BoxCollider2D>(go, 50, 100);
             go.AddComponent<AudioSource>();
             wall = go.AddComponent<BreakableController>();
+            wall.sprites = Assets.Make("Sprites", go.transform);
+            wall.FXDust = Assets.Make("Dust", go.transform).AddComponent<ParticleSystem>();
+            wall.FXCracked = wall.FXDust;
             cracks = Assets.Sprite(go);
             cracks.enabled = false;
             Assets.Set(go.AddComponent<SetActiveAction>(), "_rendererToEnable", cracks);
@@ -142,6 +145,11 @@ public class TriggerTests {
         Assert.True(cracks.enabled);
         Rig.Seconds(0.2f);
         Assert.False(cracks.enabled);
+        // broken, it stays broken: the trigger's reading plays its dust once
+        wall.SetLifePoints(-200, DamageType.Explosion);
+        Rig.Seconds(1.1f);
+        Assert.True(cracks.enabled);
+        Assert.False(wall.FXDust.IsAlive());
     }
 
     [Fact]
@@ -178,6 +186,9 @@ public class TriggerTests {
         Rig.Seconds(0.35f);
         Assert.True(item.activeSelf);
         Rig.Seconds(0.6f);
+        Assert.True(socket.itemAttached);
+        // a right click elsewhere, inside the ground, leaves the socket alone
+        Aim.Click(1, socket.transform.position.x + 150, -20);
         Assert.True(socket.itemAttached);
         item.GetComponent<ILifeform>().SetLifePoints(-100, DamageType.Crush);
         Assert.False(socket.actionsEnabled || item.activeSelf);

@@ -16,6 +16,7 @@ namespace UnityEngine {
         internal static readonly List<(MonoBehaviour owner, string method, float time)> invokes = new List<(MonoBehaviour, string, float)>();
         internal static readonly List<(Object obj, float time)> pendingDestroys = new List<(Object, float)>();
         internal static readonly List<Exception> errors = new List<Exception>();
+        internal static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
         /// <summary>Above 0 while a scene is built or a copy is made: no Awake until it is done.</summary>
         internal static int suspend;
         static float fixedTime;
@@ -195,14 +196,18 @@ namespace UnityEngine {
             }
         }
 
+        /// <summary>The scripts in the host's execution order, creation order among equals.</summary>
+        static MonoBehaviour[] Scripts() =>
+            components.OfType<MonoBehaviour>().OrderBy(mb => executionOrder.TryGetValue(mb.GetType(), out int order) ? order : 0).ToArray();
+
         static void EachBehaviour(string message) {
-            foreach (var c in components.ToArray())
-                if (c is MonoBehaviour mb && mb.started && mb.isActiveAndEnabled) Call(mb, message);
+            foreach (var mb in Scripts())
+                if (mb.started && mb.isActiveAndEnabled) Call(mb, message);
         }
 
         static void RunStarts() {
-            foreach (var c in components.ToArray())
-                if (c is MonoBehaviour mb && !mb.started && mb.awoken && mb.isActiveAndEnabled) {
+            foreach (var mb in Scripts())
+                if (!mb.started && mb.awoken && mb.isActiveAndEnabled) {
                     mb.started = true;
                     Call(mb, "Start");
                 }

@@ -248,6 +248,9 @@ namespace UnityEngine {
         public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.owner == this);
 
         public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
+
+        // Host-only: the project's Script Execution Order setting, 0 for a script it leaves out.
+        public static void SetExecutionOrder(Type script, int order) => Engine.executionOrder[script] = order;
     }
 
     public class YieldInstruction { }
