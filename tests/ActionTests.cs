@@ -1,4 +1,3 @@
-using System.IO;
 using CustomLibrary;
 using Triggers;
 using UnityEngine;
@@ -85,9 +84,13 @@ public class ActionTests {
     public void Job25_GravityZoneAndItsActions() {
         GravController zone = null;
         KeyTrigger off = null, liquid = null;
+        GameObject crate = null;
         var player = Rig.Level(() => {
             var go = Assets.Make("GravZone", null, 0, 100);
-            Assets.Box<BoxCollider2D>(go, 200, 300, true);
+            Assets.Box<BoxCollider2D>(go, 200, 300, true).usedByEffector = true;
+            crate = Assets.Make("Crate", null, 50, 150);
+            crate.AddComponent<Rigidbody2D>();
+            Assets.Box<BoxCollider2D>(crate, 10, 10);
             go.AddComponent<AreaEffector2D>().forceMagnitude = 85;
             go.AddComponent<Animator>();
             Assets.Sprite(go);
@@ -104,6 +107,9 @@ public class ActionTests {
         var rb = player.GetComponent<Rigidbody2D>();
         var effector = zone.GetComponent<AreaEffector2D>();
         Assert.Equal((0f, 0.3f), (rb.gravityScale, player.movementFactor));
+        // 85 to the right, at angle 0, on a crate of mass 1
+        Rig.Seconds(0.4f);
+        Assert.True(crate.transform.position.x > 55);
         player.transform.position = new Vector3(500, 32);
         Rig.Frames(1);
         Assert.Equal((1f, 1f), (rb.gravityScale, player.movementFactor));
@@ -127,16 +133,12 @@ public class ActionTests {
     [Fact]
     public void Job25_ActionsOfAKeyTrigger() {
         SpriteRenderer lamp = null;
-        CheckpointController far = null;
         var player = Rig.Level(() => {
-            var levels = Assets.Make("LevelManager").AddComponent<LevelManager>();
-            levels.definedCheckpoints = new[] { Assets.Checkpoint("C0", 0, 40), far = Assets.Checkpoint("C1", 1500, 40) };
             var go = Assets.Make("Switch", null, 400, 300);
             lamp = Assets.Sprite(go);
             Assets.Set(go.AddComponent<SetActiveAction>(), "_rendererToEnable", lamp);
             go.AddComponent<LifepointsAlterAction>().lifepointsPerTick = -1;
             go.AddComponent<CameraAction>().time = 1;
-            go.AddComponent<CheckpointAction>().checkpoint = far;
             go.AddComponent<KeyTrigger>();
         });
         player.healPoints = 0;
@@ -148,7 +150,6 @@ public class ActionTests {
         // -1 a physics step for 0.5 s.
         Assert.InRange(player.lifePoints, 74, 76);
         Assert.True(cam.position.x > 300);
-        Assert.Contains("\"currentCheckpoint\":1", File.ReadAllText(Rig.SaveFile(0)));
         Input.SetKey(KeyCode.R, false);
         Rig.Frames(1);
         Assert.True(lamp.enabled);

@@ -11,11 +11,11 @@ public class CreatureTests {
         return roach.transform;
     }
 
-    // The legs carry RoachController and take its forces; the joint that would pull the body
-    // along holds values only in the stand-in, so the body stays where it is.
+    // The legs carry RoachController and take its forces; a hinge ties them to the body.
     static RoachController Legs(Transform roach) {
-        var legs = Assets.Make("Legs", roach);
+        var legs = Assets.Make("Legs", roach, 0, 0.05f);
         legs.AddComponent<Rigidbody2D>().mass = 0.02f;
+        legs.AddComponent<HingeJoint2D>().connectedBody = roach.GetComponent<Rigidbody2D>();
         Assets.Box<CircleCollider2D>(legs, 0.2f, 0.2f);
         return legs.AddComponent<RoachController>();
     }
@@ -26,26 +26,30 @@ public class CreatureTests {
         var player = Rig.Level(() => {
             chaser = Roach(-150, 0.05f);
             Legs(chaser);
-            // Crawling over the player's centre; its body collider off so it does not push the player.
+            // A block that is no level geometry, so the roach still sees the player, 0.3 ahead.
+            Assets.Box<BoxCollider2D>(Assets.Make("Block", null, -149.2f, 0.5f), 0.6f, 1);
+            // Crawling over the player's centre; its colliders off so it does not push the player.
             biter = Roach(0.3f, 32);
             biter.GetComponent<Rigidbody2D>().isKinematic = true;
             biter.GetComponent<Collider2D>().enabled = false;
-            Legs(biter).attackPoints = 1;
+            var bite = Legs(biter);
+            bite.attackPoints = 1;
+            bite.GetComponent<Collider2D>().enabled = false;
         });
         player.healPoints = 0;
         float life = player.lifePoints;
-        var legs = chaser.GetChild(0);
-        float rest = legs.position.y, top = rest;
-        // The hop comes within 30 steps of the push starting, at step 33.
-        for (int i = 0; i < 65; i++) {
+        var body = chaser.GetComponent<Rigidbody2D>();
+        float lift = 0;
+        // Pushed from step 33, the body reaches the block and, held there, hops within 30 steps.
+        for (int i = 0; i < 80; i++) {
             Rig.Frames(1);
-            top = Mathf.Max(top, legs.position.y);
+            lift = System.Math.Max(lift, body.velocity.y);
         }
-        Assert.Equal(life - 65, player.lifePoints);
+        Assert.Equal(life - 80, player.lifePoints);
         Assert.True(biter.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Attack"));
         Assert.Equal(-1, chaser.localScale.x);
-        Assert.True(legs.position.x > -140);
-        Assert.True(top > rest + 0.1f);
+        Assert.Equal(-149.7f, chaser.position.x, 2);
+        Assert.True(lift > 0);
     }
 
     [Fact]

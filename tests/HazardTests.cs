@@ -36,6 +36,8 @@ public class HazardTests {
         Assert.Equal(GameStates.MoveDisabled, Helpers.GetUIManager().gameState);
         Rig.Seconds(0.5f);
         Assert.Equal(100 - 2 * liquid.injury, player.lifePoints);
+        // held up by its zone, 64 / 1.2 under the surface at y 60
+        Assert.InRange(player.transform.position.y, 60 + 32 - 64 / 1.2f - 2, 60 + 32 - 64 / 1.2f + 2);
     }
 
     [Fact]

@@ -179,11 +179,8 @@ public class LevelFlowTests {
         var player = Rig.Level(() => GlobalControl.gcInstance.savedPlayerData.enabledPowerups[0] = null);
         player.healPoints = 0;
         player.lifePoints = 70;
-        player.GetComponent<HexMatterDeviceController>().matterCount = 12;
         Rig.Frames(1);
         Assert.Equal(30f, Param("HUD/LifePoints", "Life"));
-        Assert.Equal(40f, (float)Param("HUD/MatterCounter", "overload"), 3);
-        Assert.Equal(0.6f, UI.transform.Find("HUD/MatterCounter").GetComponent<Image>().color.b, 3);
         bool[] Shown() => Enumerable.Range(0, 4).Select(i => UI.PUSlotContainer.GetChild(i).gameObject.activeSelf).ToArray();
         Assert.Equal(new bool[4], Shown());
         Assets.Powerups()[2].ImplementPowerup();

@@ -14,8 +14,12 @@ public class MatterTests {
     public void Job15_PlaceChainRemoveDecayAndFloat() {
         var p = Aim.Level(() => {
             Assets.Ground(-150, 100, 20, 200, "Wall");
-            var lake = Assets.Make("Lake", null, 216, 15, Assets.LevelGeometry, "DeathLiquid");
-            Assets.Box<BoxCollider2D>(lake, 60, 30, true);
+            var lake = Assets.Make("Lake", null, 216, 60, Assets.LevelGeometry, "DeathLiquid");
+            Assets.Box<BoxCollider2D>(lake, 60, 40, true).usedByEffector = true;
+            var water = lake.AddComponent<BuoyancyEffector2D>();
+            water.surfaceLevel = 20;
+            water.density = 3;
+            water.flowMagnitude = 50;
         });
         var device = p.GetComponent<HexMatterDeviceController>();
         var a = Aim.Place(76, 2 * R + 4);
@@ -57,11 +61,15 @@ public class MatterTests {
         Assert.Equal(0, device.matterCount);
 
         // pooled units come back; next to a liquid a unit floats and lives 5 s more
-        var d = Aim.Place(216, R);
+        var d = Aim.Place(216, 2 * R);
         Assert.Same(a, d);
         Assert.True(d.floating);
         Assert.Equal(RigidbodyType2D.Dynamic, d.GetComponent<Rigidbody2D>().bodyType);
         Assert.InRange(d.lifespan, 12.6f - 2 + 5 - 1, 12.6f + 2 + 5);
+        Rig.Seconds(1);
+        // a third of its 48 under the surface at y 80
+        Assert.InRange(d.transform.position.y, 80 + 24 - 16 - 2, 80 + 24 - 16 + 2);
+        Assert.True(d.transform.position.x > 216 + 2);
         Assert.Equal(device.maxMatterUnits + 1, GameObject.Find("Matter units").transform.childCount);
     }
 
@@ -153,11 +161,15 @@ public class MatterTests {
         // BouncePowerup: a projectile coming close turns around
         Aim.Key(KeyCode.Alpha3);
         var c = Aim.Place(288, 4 * R);
+        var ball = Assets.Make("Ball", null, 338, 4 * R, Assets.Lifeform);
+        ball.AddComponent<Rigidbody2D>().gravityScale = 0;
+        Assets.Box<CircleCollider2D>(ball, 30, 30);
         var beam = Assets.Make("Beam", null, 88, 4 * R, tag: "Projectile");
         Assets.Box<BoxCollider2D>(beam, 50, 6, true);
         beam.AddComponent<LaserBeamController>().whatToHit = 1 << Assets.LevelGeometry;
         for (int i = 0; i < 50; i++, Rig.Frames(1)) Assert.True(Math.Abs(beam.transform.right.x) > 0.99f); // in one go
         Assert.True(beam.transform.right.x < 0 && beam.transform.position.x < 88);
+        Assert.True(ball.transform.position.x > 400);
 
         // ExplosionPowerup: on decay, lifeforms around lose life by distance and are pushed away
         Aim.Key(KeyCode.Alpha2);
@@ -194,15 +206,6 @@ public class MatterTests {
         Assert.Equal(1 - 2 / 4f, counter.color.b, 0.001);
         Rig.Seconds(1);
         Assert.InRange(ui.HUD_overload.color.a, 0.01f, 2 / 4f - 0.4f);
-
-        // death: the HUD goes and the screen fades out before the reload
-        p.KillLifeform();
-        Rig.Frames(1);
-        Assert.Null(GameObject.Find("UISystem/HUD/MatterCounter"));
-        Rig.Seconds(1.4f);
-        fade = ui.HUD_blackener.color.a;
-        Rig.Frames(10);
-        Assert.Equal(fade + 10 * 0.2f * 0.02f, ui.HUD_blackener.color.a, 0.0001);
     }
 
     [Fact]

@@ -190,40 +190,61 @@ public class TriggerTests {
         // a right click elsewhere, inside the ground, leaves the socket alone
         Aim.Click(1, socket.transform.position.x + 150, -20);
         Assert.True(socket.itemAttached);
-        item.GetComponent<ILifeform>().SetLifePoints(-100, DamageType.Crush);
+        // an explosion beside the socket kills the sphere; the spawner's next one drops back in
+        Assets.Powerups()[1].ImplementPowerup();
+        Aim.Key(KeyCode.Alpha2);
+        Aim.Place(360, 2 * Aim.Row);
+        Aim.Click(1, 360, 2 * Aim.Row);
+        Rig.Seconds(0.1f);
         Assert.False(socket.actionsEnabled || item.activeSelf);
         Assert.True(lamp.enabled);
+        // launched as before, 7500 to the right on a mass of 1, the explosion's push not kept
+        Rig.Seconds(0.3f);
+        Assert.Equal(150, item.GetComponent<Rigidbody2D>().velocity.x, 3);
+        Rig.Seconds(0.35f);
+        Assert.True(socket.itemAttached);
     }
 
     [Fact]
     public void Job23_WeightButtonPressedAndReleased() {
         WeightButtonCtrl ctrl = null;
         SpriteRenderer lamp = null;
-        Rig.Level(() => {
-            var go = Assets.Make("WeightButton");
+        var player = Rig.Level(() => {
+            var go = Assets.Make("WeightButton", null, 300, 0);
             go.AddComponent<AudioSource>();
             lamp = Assets.Sprite(go);
             Assets.Set(go.AddComponent<SetActiveAction>(), "_rendererToEnable", lamp);
             ctrl = go.AddComponent<WeightButtonCtrl>();
             ctrl.audioClips = Assets.Clips(2);
-            var button = Assets.Make("Button", go.transform, 60, 80);
-            button.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            // A plate on its spring, 10 over the ground; the sensor lies just above the ground.
+            var button = Assets.Make("Button", go.transform, 0, 15, Assets.LevelGeometry);
+            button.AddComponent<Rigidbody2D>();
             button.AddComponent<SpringJoint2D>();
-            ctrl.button = Assets.Box<BoxCollider2D>(button, 30, 10);
-            // The sensor also covers the player, who must not count.
-            var sensor = Assets.Make("Sensor", go.transform, 30, 20);
-            Assets.Box<BoxCollider2D>(sensor, 100, 10, true);
+            ctrl.button = Assets.Box<BoxCollider2D>(button, 40, 10);
+            // The sensor also covers the player walking by, who must not count.
+            var sensor = Assets.Make("Sensor", go.transform, 0, 4);
+            Assets.Box<BoxCollider2D>(sensor, 100, 4, true);
             sensor.AddComponent<WeightButtonMsg>().buttonCtrl = ctrl;
         });
-        Assert.True(lamp.enabled);
-        ctrl.button.transform.localPosition = new Vector3(60, 22);
-        Rig.Frames(1);
+        var button = ctrl.button.GetComponent<Rigidbody2D>();
+        Rig.Seconds(0.5f);
+        Assert.InRange(button.transform.position.y, 13, 15);
+        Assert.True(lamp.enabled && !ctrl.actionsEnabled);
+        player.transform.position = new Vector3(300, 60);
+        Rig.Seconds(0.3f);
         Assert.True(ctrl.actionsEnabled);
         Assert.False(lamp.enabled);
         Assert.True(ctrl.GetComponent<AudioSource>().isPlaying);
-        ctrl.button.transform.localPosition = new Vector3(60, 80);
-        Rig.Frames(1);
+        Input.SetAxis("Horizontal", 1);
+        Rig.Seconds(0.5f);
         Assert.False(ctrl.actionsEnabled);
         Assert.True(lamp.enabled);
+        Assert.InRange(button.transform.position.y, 13, 15);
+        // A timed button freezes where it drops, while the player still stands on it.
+        ctrl.time = 1;
+        Input.SetAxis("Horizontal", 0);
+        player.transform.position = new Vector3(300, 60);
+        Rig.Seconds(0.3f);
+        Assert.True(ctrl.actionsEnabled && button.isKinematic);
     }
 }

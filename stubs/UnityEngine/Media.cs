@@ -114,17 +114,15 @@ namespace UnityEngine {
     }
 
     public class ParticleSystem : Component {
-        public float duration = 1f; // host-only: how long one play lasts
         float playEnd = float.NegativeInfinity;
 
-        public void Play() => playEnd = Time.time + duration;
+        /// <summary>One play lasts a second.</summary>
+        public void Play() => playEnd = Time.time + 1;
         public bool IsAlive() => gameObject.activeInHierarchy && Time.time < playEnd;
     }
 
     public class Texture2D : Object {
-        public int width { get; }
-        public int height { get; }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
     }
 
     public class Sprite : Object {
@@ -181,8 +179,7 @@ namespace UnityEngine {
     }
 
     public class Camera : Behaviour {
-        public enum MonoOrStereoscopicEye { Left, Right, Mono }
-        public float fieldOfView = 60f;
+        public enum MonoOrStereoscopicEye { Mono }
 
         public static Camera main {
             get {
@@ -195,7 +192,8 @@ namespace UnityEngine {
             }
         }
 
-        float TanHalf => (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+        /// <summary>A view of 60 degrees, top to bottom.</summary>
+        float TanHalf => (float)Math.Tan(30 * Mathf.Deg2Rad);
         float Aspect => (float)Screen.width / Screen.height;
 
         public Ray ScreenPointToRay(Vector3 pos) {

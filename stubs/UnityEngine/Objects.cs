@@ -73,7 +73,6 @@ namespace UnityEngine {
         }
 
         public Transform transform => _transform;
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfField;
         public bool activeInHierarchy => !destroyed && activeSelfField && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public bool CompareTag(string t) => tag == t;
@@ -179,9 +178,7 @@ namespace UnityEngine {
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
 
         internal virtual void EngineEnable() { }
         internal virtual void EngineDisable() { }
@@ -238,10 +235,6 @@ namespace UnityEngine {
                 if (c.owner == this && c.routine == routine) c.done = true;
         }
 
-        public void StopCoroutine(Coroutine routine) {
-            if (routine != null) routine.done = true;
-        }
-
         /// <summary>Calls the method after time scaled seconds, even while the object is inactive.</summary>
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
 
@@ -253,9 +246,7 @@ namespace UnityEngine {
         public static void SetExecutionOrder(Type script, int order) => Engine.executionOrder[script] = order;
     }
 
-    public class YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction {
+    public sealed class Coroutine {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
         internal bool done;
@@ -264,7 +255,7 @@ namespace UnityEngine {
         internal Coroutine waitFor;
     }
 
-    public sealed class WaitForSeconds : YieldInstruction {
+    public sealed class WaitForSeconds {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
@@ -313,7 +304,6 @@ namespace UnityEngine {
         }
 
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 
@@ -351,12 +341,7 @@ namespace UnityEngine {
     public enum ForceMode2D { Force, Impulse }
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
 
-    public enum KeyCode {
-        None, Backspace, Tab, Return, Escape, Space,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow, DownArrow, RightArrow, LeftArrow
-    }
+    public enum KeyCode { Escape, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, E, Q, R }
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (not Unity itself): plain 2D physics with axis-aligned boxes and
-// circles, gravity, push-out from solid colliders, trigger messages and the scene queries.
+// circles, gravity, push-out from solid colliders, effectors, joints, trigger messages and the
+// scene queries.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +10,6 @@ namespace UnityEngine {
         public Collider2D collider;
         public Vector2 point, normal;
         public float distance;
-        public Transform transform => collider != null ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
@@ -38,7 +38,6 @@ namespace UnityEngine {
         internal abstract Vector2 HalfSize { get; }
         internal virtual float Radius => -1;
         internal bool Live => !destroyed && enabled && gameObject.activeInHierarchy;
-        public Bounds bounds => new Bounds(Center, HalfSize * 2);
 
         internal float Gap(Vector2 p) {
             Vector2 d = p - Center;
@@ -140,8 +139,9 @@ namespace UnityEngine {
             set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic;
         }
 
+        /// <summary>A body on an inactive object is not simulated and keeps no force for later.</summary>
         public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force) {
-            if (bodyType != RigidbodyType2D.Dynamic) return;
+            if (bodyType != RigidbodyType2D.Dynamic || !gameObject.activeInHierarchy) return;
             if (mode == ForceMode2D.Impulse) velocity += f / mass;
             else force += f;
         }
@@ -166,20 +166,34 @@ namespace UnityEngine {
             }
         }
 
-        /// <summary>Moves the body out of solid colliders that are not dynamic, along the shallower axis,
-        /// and drops the velocity into them.</summary>
+        /// <summary>Moves the body out of solid colliders along the shallower axis and drops the
+        /// velocity into them; another dynamic body, unless a joint ties the two, takes its share of
+        /// the push by mass, and the two meet at a common speed along it.</summary>
         void PushOut() {
             var own = Colliders().Where(c => !c.isTrigger).ToArray();
             if (own.Length == 0) return;
             foreach (var other in Physics2D.LiveColliders()) {
                 if (other.isTrigger || own.Contains(other)) continue;
                 var body = other.attachedRigidbody;
-                if (body == this || (body != null && body.bodyType == RigidbodyType2D.Dynamic)) continue;
+                if (body == this) continue;
+                bool dynamic = body != null && body.bodyType == RigidbodyType2D.Dynamic;
                 foreach (var c in own) {
-                    if (c.Separation(other) >= 0) continue;
+                    if (c.Separation(other) >= 0 || (dynamic && Joint2D.Joined(this, body))) continue;
                     Vector2 d = c.Center - other.Center, h = c.HalfSize + other.HalfSize;
                     float px = h.x - Math.Abs(d.x), py = h.y - Math.Abs(d.y);
                     Vector2 push = px < py ? new Vector2(d.x < 0 ? -px : px, 0) : new Vector2(0, d.y < 0 ? -py : py);
+                    if (dynamic) {
+                        float share = body.mass / (mass + body.mass);
+                        body.transform.position -= (Vector3)(push * (1 - share));
+                        transform.position += (Vector3)(push * share);
+                        Vector2 n = push.normalized;
+                        float mine = Vector2.Dot(velocity, n), theirs = Vector2.Dot(body.velocity, n);
+                        if (mine >= theirs) continue;
+                        float common = mine * (1 - share) + theirs * share;
+                        velocity += n * (common - mine);
+                        body.velocity += n * (common - theirs);
+                        continue;
+                    }
                     transform.position += (Vector3)push;
                     if (push.x != 0 && velocity.x * push.x < 0) velocity.x = 0;
                     if (push.y != 0 && velocity.y * push.y < 0) velocity.y = 0;
@@ -197,9 +211,17 @@ namespace UnityEngine {
 
         static bool InMask(Collider2D c, int mask) => (mask & (1 << c.gameObject.layer)) != 0;
 
+        internal static Vector2 Direction(float degrees) =>
+            new Vector2((float)Math.Cos(degrees * Mathf.Deg2Rad), (float)Math.Sin(degrees * Mathf.Deg2Rad));
+
+        /// <summary>Effector and spring forces, the bodies' moves, then the hinges; then the trigger messages.</summary>
         internal static void Step(float dt) {
-            foreach (var rb in Engine.components.OfType<Rigidbody2D>().ToArray())
-                if (!rb.destroyed && rb.gameObject.activeInHierarchy) rb.Step(dt);
+            var bodies = Engine.components.OfType<Rigidbody2D>().Where(rb => !rb.destroyed && rb.gameObject.activeInHierarchy).ToArray();
+            var joints = Engine.components.OfType<Joint2D>().ToArray();
+            foreach (var effector in Engine.components.OfType<Effector2D>().ToArray()) effector.Act(bodies);
+            foreach (var joint in joints) joint.Take();
+            foreach (var rb in bodies) rb.Step(dt);
+            foreach (var joint in joints) joint.Hold();
             var all = LiveColliders();
             var now = new HashSet<(Collider2D, Collider2D)>();
             for (int i = 0; i < all.Length; i++)
@@ -255,32 +277,115 @@ namespace UnityEngine {
 
     public class Effector2D : Behaviour {
         public int colliderMask = -1;
+
+        /// <summary>Pushes each dynamic body, other than its own, whose solid collider in the mask overlaps
+        /// this effector's own collider marked usedByEffector.</summary>
+        internal void Act(Rigidbody2D[] bodies) {
+            var zone = GetComponents<Collider2D>().FirstOrDefault(c => c.usedByEffector && c.Live);
+            if (!isActiveAndEnabled || zone == null) return;
+            foreach (var body in bodies) {
+                if (body.bodyType != RigidbodyType2D.Dynamic || body == zone.attachedRigidbody) continue;
+                var shape = body.Colliders().FirstOrDefault(c => !c.isTrigger && (colliderMask & (1 << c.gameObject.layer)) != 0 && c.Separation(zone) < 0);
+                if (shape != null) body.AddForce(Force(body, zone, shape));
+            }
+        }
+
+        internal virtual Vector2 Force(Rigidbody2D body, Collider2D zone, Collider2D shape) => Vector2.zero;
     }
 
     public class PointEffector2D : Effector2D {
         public float forceMagnitude;
+
+        /// <summary>Along the line from the effector to the body; a negative magnitude pulls.</summary>
+        internal override Vector2 Force(Rigidbody2D body, Collider2D zone, Collider2D shape) =>
+            ((Vector2)body.transform.position - zone.Center).normalized * forceMagnitude;
     }
 
     public class AreaEffector2D : Effector2D {
         public float forceMagnitude, forceAngle;
+
+        internal override Vector2 Force(Rigidbody2D body, Collider2D zone, Collider2D shape) => Physics2D.Direction(forceAngle) * forceMagnitude;
     }
 
     public class BuoyancyEffector2D : Effector2D {
+        /// <summary>Slows what moves in the fluid.</summary>
+        const float Drag = 8;
         public float surfaceLevel, flowAngle, flowMagnitude;
+        public float density = 1; // host-only: times the bodies' own; a body floats 1/density under
+
+        /// <summary>Below the surface (surfaceLevel above the effector's origin): a lift by the share of the
+        /// body under it, the drag and the flow.</summary>
+        internal override Vector2 Force(Rigidbody2D body, Collider2D zone, Collider2D shape) {
+            float surface = transform.position.y + surfaceLevel * transform.lossyScale.y;
+            float under = Mathf.Clamp01((surface - shape.Center.y + shape.HalfSize.y) / (2 * shape.HalfSize.y));
+            return under * (-Physics2D.gravity * body.gravityScale * density - body.velocity * Drag) * body.mass
+                   + under * Physics2D.Direction(flowAngle) * flowMagnitude;
+        }
     }
 
     public struct JointAngleLimits2D {
         public float min, max;
     }
 
+    /// <summary>While enabled on a dynamic body, holds it at the anchor: its offset from the connected
+    /// body (or its place in the world, with none) when the joint took hold.</summary>
     public class Joint2D : Behaviour {
         public Rigidbody2D connectedBody;
+        internal Vector2 anchor;
+        Rigidbody2D held;
+        internal bool holding;
+
+        internal Vector2 Base => connectedBody != null ? (Vector2)connectedBody.transform.position : Vector2.zero;
+
+        internal static bool Joined(Rigidbody2D a, Rigidbody2D b) =>
+            a.GetComponents<Joint2D>().Any(j => j.holding && j.connectedBody == b) || b.GetComponents<Joint2D>().Any(j => j.holding && j.connectedBody == a);
+
+        /// <summary>Before the bodies move: takes the anchor when the joint starts to act, and pulls.</summary>
+        internal void Take() {
+            var body = GetComponent<Rigidbody2D>();
+            bool acts = isActiveAndEnabled && body != null && body.bodyType == RigidbodyType2D.Dynamic
+                        && (connectedBody == null || connectedBody.gameObject.activeInHierarchy);
+            if (acts && (!holding || held != connectedBody)) anchor = (Vector2)body.transform.position - Base;
+            holding = acts;
+            held = connectedBody;
+            if (acts) Pull(body);
+        }
+
+        internal virtual void Pull(Rigidbody2D body) { }
+
+        internal virtual void Hold() { }
     }
 
     public class HingeJoint2D : Joint2D {
         public bool useLimits;
         public JointAngleLimits2D limits;
+
+        /// <summary>After the bodies move: the connected body, when dynamic, takes its share of the gap
+        /// by mass, the body is put back at the anchor, and the two go on at a common speed.</summary>
+        internal override void Hold() {
+            if (!holding) return;
+            var body = GetComponent<Rigidbody2D>();
+            var other = connectedBody;
+            if (other != null && other.bodyType == RigidbodyType2D.Dynamic) {
+                float share = body.mass / (body.mass + other.mass);
+                other.transform.position -= (Vector3)((Base + anchor - (Vector2)body.transform.position) * share);
+                body.velocity = other.velocity = body.velocity * share + other.velocity * (1 - share);
+            } else {
+                body.velocity = other != null ? other.velocity : Vector2.zero;
+            }
+            body.transform.position += (Vector3)(Base + anchor - (Vector2)body.transform.position);
+        }
     }
 
-    public class SpringJoint2D : Joint2D { }
+    public class SpringJoint2D : Joint2D {
+        /// <summary>A stiff, critically damped spring: a body sags 1.5 under its own weight at a gravity of 1500.</summary>
+        const float Frequency = 5, DampingRatio = 1;
+
+        internal override void Pull(Rigidbody2D body) {
+            float w = 2 * Mathf.PI * Frequency;
+            Vector2 stretch = (Vector2)body.transform.position - Base - anchor;
+            Vector2 speed = body.velocity - (connectedBody != null ? connectedBody.velocity : Vector2.zero);
+            body.AddForce(-(stretch * w * w + speed * 2 * DampingRatio * w) * body.mass);
+        }
+    }
 }

@@ -9,7 +9,7 @@ using System.Text.Json.Nodes;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene {
         public string name { get; internal set; }
