@@ -209,7 +209,7 @@ namespace UnityEngine {
         internal static Collider2D[] LiveColliders() =>
             Engine.components.OfType<Collider2D>().Where(c => c.Live).ToArray();
 
-        static bool InMask(Collider2D c, int mask) => (mask & (1 << c.gameObject.layer)) != 0;
+        internal static bool InMask(Collider2D c, int mask) => (mask & (1 << c.gameObject.layer)) != 0;
 
         internal static Vector2 Direction(float degrees) =>
             new Vector2((float)Math.Cos(degrees * Mathf.Deg2Rad), (float)Math.Sin(degrees * Mathf.Deg2Rad));
@@ -285,7 +285,7 @@ namespace UnityEngine {
             if (!isActiveAndEnabled || zone == null) return;
             foreach (var body in bodies) {
                 if (body.bodyType != RigidbodyType2D.Dynamic || body == zone.attachedRigidbody) continue;
-                var shape = body.Colliders().FirstOrDefault(c => !c.isTrigger && (colliderMask & (1 << c.gameObject.layer)) != 0 && c.Separation(zone) < 0);
+                var shape = body.Colliders().FirstOrDefault(c => !c.isTrigger && Physics2D.InMask(c, colliderMask) && c.Separation(zone) < 0);
                 if (shape != null) body.AddForce(Force(body, zone, shape));
             }
         }
