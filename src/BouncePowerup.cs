@@ -32,7 +32,7 @@ public class BouncePowerup : AbstractPowerup {
 		// Projectiles within 40 units are turned around by about 180 degrees, with up to 5 degrees
 		// of jitter.
 		Collider2D[] hit = Physics2D.OverlapCircleAll(matterUnit.transform.position, 40f,
-			LayerMask.NameToLayer("default"));
+			LayerMask.GetMask("Default"));
 		foreach (Collider2D collider in hit) {
 			if (collider.CompareTag("Projectile")) {
 				FXManager fxManager = Helpers.GetFXManager();

@@ -25,7 +25,8 @@ public class CameraAction : AbstractAction {
 			return true;
 		}
 		camControl.ChangeCameraHandler(newTransform, newSwing);
-		// Each trigger schedules its own restore, so repeated triggers restore early.
+		// A repeated trigger restarts the restore timer.
+		CancelInvoke("RestoreCameraHandler");
 		Invoke("RestoreCameraHandler", time);
 		return true;
 	}

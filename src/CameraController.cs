@@ -60,10 +60,10 @@ public class CameraController : MonoBehaviour {
 			newCameraPos = cameraBounds.extents;
 			// Each linecast reaches half a view outward, so a hit means that edge of the view
 			// would cross a limit.
-			camHitLeft = Physics2D.Linecast(camUsedPos, camUsedPos + cameraBounds.extents.x * Vector2.left, whatIsCameraLimit);
-			camHitRight = Physics2D.Linecast(camUsedPos, camUsedPos + cameraBounds.extents.x * Vector2.right, whatIsCameraLimit);
-			camHitUp = Physics2D.Linecast(camUsedPos, camUsedPos + cameraBounds.extents.y * Vector2.up, whatIsCameraLimit);
-			camHitDown = Physics2D.Linecast(camUsedPos, camUsedPos + cameraBounds.extents.y * Vector2.down, whatIsCameraLimit);
+			camHitLeft = Physics2D.Linecast(camUsedPos, camUsedPos + cameraBounds.extents.x * Vector3.left, whatIsCameraLimit);
+			camHitRight = Physics2D.Linecast(camUsedPos, camUsedPos + cameraBounds.extents.x * Vector3.right, whatIsCameraLimit);
+			camHitUp = Physics2D.Linecast(camUsedPos, camUsedPos + cameraBounds.extents.y * Vector3.up, whatIsCameraLimit);
+			camHitDown = Physics2D.Linecast(camUsedPos, camUsedPos + cameraBounds.extents.y * Vector3.down, whatIsCameraLimit);
 			insideL = camHitLeft.collider != null;
 			insideR = camHitRight.collider != null;
 			insideU = camHitUp.collider != null;

@@ -84,11 +84,10 @@ public class DeathLiquidController : MonoBehaviour {
     void OnTriggerEnter2D(Collider2D collider) {
         RaycastHit2D[] hits = new RaycastHit2D[1];
 
-        // A splash always plays at the first hit below the entering collider, even for objects
-        // that take no damage.
-        collider.Raycast(Vector2.down, hits);
-
-        Helpers.GetFXManager().InstantiateFX(FxEnum.WATER_NORMAL, hits[0].point);
+        // A splash plays at the first hit below the entering collider, even for objects that take
+        // no damage.
+        if (collider.Raycast(Vector2.down, hits) > 0)
+            Helpers.GetFXManager().InstantiateFX(FxEnum.WATER_NORMAL, hits[0].point);
 
         ILifeform lifeForm = collider.GetComponent<ILifeform>();
 

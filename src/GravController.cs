@@ -64,10 +64,10 @@ public class GravController : AbstractAction
     // turn on gravity
     void OnTriggerExit2D(Collider2D other)
     {
-        // If the force was switched off while a body was inside, the exit is ignored and that body
-        // keeps gravityScale 0.
-        if(effectsProp.forceMagnitude <= 0) return;
+        // A body that entered while the force was off was left alone; one whose gravity the zone
+        // turned off gets it back even if the force was switched off meanwhile.
         Rigidbody2D OtherRB = other.GetComponent<Rigidbody2D>();
+        if(effectsProp.forceMagnitude <= 0 && (OtherRB == null || OtherRB.gravityScale != 0)) return;
         if(OtherRB != null)
         {
             OtherRB.gravityScale = 1;

@@ -73,7 +73,7 @@ public class HexMatterDeviceController : MonoBehaviour {
 			if(!playerKilled){
 				Helpers.GetFXManager().InstantiateFX(0, transform.position + Vector3.up * 0.25f);
 				GetComponent<Rigidbody2D>()
-					.AddForce(new Vector2(UnityEngine.Random.Range(-1, 1),1) * 110, ForceMode2D.Impulse);
+					.AddForce(new Vector2(UnityEngine.Random.Range(-1, 2),1) * 110, ForceMode2D.Impulse);
 				Helpers.GetCharacter().SetLifePoints(-1000, DamageType.Explosion);
 				ui.disableGameControl();
 				playerKilled = true;
@@ -203,6 +203,7 @@ public class HexMatterDeviceController : MonoBehaviour {
 	}
 	void SpawnMatter(Vector2 position, float angle = 1000) {
 		GameObject matter = GetMatterUnit(position, Quaternion.identity);
+		if (matter == null) return;
 		MatterUnitEnvController matterController = matter.GetComponent<MatterUnitEnvController>();
 		
 		Transform pLastMUnit = lastMUnit;

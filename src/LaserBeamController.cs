@@ -22,6 +22,7 @@ public class LaserBeamController : MonoBehaviour {
 			whatToHit);
 		bool collided = false;
 		bool hitCharacter = false;
+		bool hitLifeform = false;
 		foreach (Collider2D col in colliders) {
 			if (!col.isTrigger) {
 				collided = true;
@@ -29,7 +30,8 @@ public class LaserBeamController : MonoBehaviour {
 
 			var lf = col.GetComponent<ILifeform>();
 			// Only the first lifeform found takes damage in a frame.
-			if (lf != null) {
+			if (lf != null && !hitLifeform) {
+				hitLifeform = true;
 				var realUsedDamage = lf.SetLifePoints(-damage, DamageType.Shoots);
 				if (col.CompareTag("Player")) {
 					hitCharacter = true;
@@ -38,7 +40,6 @@ public class LaserBeamController : MonoBehaviour {
 						col.GetComponent<Animator>().SetInteger("nonControlAnimation", 5);
 					}
 				}
-				break;
 			}
 		}
 

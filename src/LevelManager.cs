@@ -18,9 +18,8 @@ public class LevelManager : MonoBehaviour {
 		if (newSceneLoading)
 			localPlayerData.currentCheckpoint = -1;
 		localPlayerData.SceneID = SceneManager.GetActiveScene().name;
-		// Non-short-circuit OR; with no checkpoints and a new scene, index 0 below would be out of
-		// range.
-		if (definedCheckpoints.Length != 0 | newSceneLoading) {
+		// A scene with no checkpoints leaves the player where the scene put it.
+		if (definedCheckpoints.Length != 0) {
 			var checkpoint = 0;
 			if (localPlayerData.currentCheckpoint > -1) {
 				checkpoint = localPlayerData.currentCheckpoint;

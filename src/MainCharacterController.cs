@@ -332,11 +332,11 @@ public class MainCharacterController : AbstractVulnerable, ILifeform, iCameraGue
         {
             const float BLACKNESS_P0 = -0.0033f, BLACKNESS_P1 = 0.33f;
             const float DISTORTION_P0 = -0.0059f, DISTORTION_P1 = 0.59f;
-            const float DESATURATION_P0 = 0.58f, DESATURATION_P1 = 0.42f;
+            const float DESATURATION_P0 = 58f, DESATURATION_P1 = -58f;
             if(!disabledGameplay)
                 lifePoints += healPoints * Time.deltaTime;
-            // Vignette and aberration fall linearly to 0 at 100 life; saturation goes from 0.42 at
-            // 0 life to 1 at 100.
+            // Vignette and aberration fall linearly to 0 at 100 life; saturation (-100 to 100) goes
+            // from -58 at 0 life to 0 at 100.
             blackening.intensity.value = BLACKNESS_P0 * lifePoints + BLACKNESS_P1;
             distort.intensity.value = DISTORTION_P0 * lifePoints + DISTORTION_P1;
             uncolor.saturation.value = lifePoints/100 * DESATURATION_P0 + DESATURATION_P1;
@@ -347,7 +347,7 @@ public class MainCharacterController : AbstractVulnerable, ILifeform, iCameraGue
                 lifePoints = 100;
             blackening.intensity.value = 0.0f;
             distort.intensity.value = 0.0f;
-            uncolor.saturation.value = 1f;
+            uncolor.saturation.value = 0f;
         }
         }
 
@@ -397,11 +397,9 @@ public class MainCharacterController : AbstractVulnerable, ILifeform, iCameraGue
         {
             if (damageType == DamageType.Drown)
             {
-                Collider2D[] LineCast = Physics2D.OverlapCircleAll(groundCheck.position + Vector3.up*50, groundRadius, LayerMask.NameToLayer("LevelGeometry")); // slow
+                Collider2D[] LineCast = Physics2D.OverlapCircleAll(groundCheck.position + Vector3.up*50, groundRadius, LayerMask.GetMask("LevelGeometry")); // slow
                 bool inLiquid = false;
-                // Iterates the ground colliders from the last Update, not the overlap result just
-                // computed above.
-                foreach (Collider2D c in collidersInGround)
+                foreach (Collider2D c in LineCast)
                     if (c.tag == "DeathLiquid")
                     { 
                         inLiquid = true;
@@ -473,7 +471,7 @@ public class MainCharacterController : AbstractVulnerable, ILifeform, iCameraGue
         lifeSignFadeLonger = true;
         blackening.intensity.value = 0.34f;
         distort.intensity.value = 0.6f;
-        uncolor.saturation.value = 0.3f;
+        uncolor.saturation.value = -70f;
         _breathAudioSource.volume = 0;
         gameUI.loseGame();
     }

@@ -174,6 +174,9 @@ public class MatterUnitEnvController : MonoBehaviour, ILifeform
 
     void DestroyMe()
     {
+        // Once decaying, a later kill or the natural timer changes nothing.
+        if (this.decayMode)
+            return;
         this.allowMatterUpdating = false;
         // Blocks further lifespan changes and damage until DestroyMatter resets it for pooling.
         this.decayMode = true;

@@ -64,8 +64,8 @@ public class PlatformController : MonoBehaviour
             // array.
             inMovement = currentPositionIndex < positions.Length && currentPositionIndex >= -1;
             if (inMovement)
-             {   sound.volume = Mathf.Clamp01(sound.volume + 0.04f);
-                 if(!sound.isPlaying && sound.clip != null)
+             {   if(sound) sound.volume = Mathf.Clamp01(sound.volume + 0.04f);
+                 if(sound && !sound.isPlaying && sound.clip != null)
                  {
                       sound.time = Random.value * sound.clip.length;
                       sound.Play();
@@ -98,8 +98,8 @@ public class PlatformController : MonoBehaviour
                      currentPositionIndex += (invertedMov && !cyclic) ? -1 : 1;
              }
              else
-             {   sound.volume = Mathf.Clamp01(sound.volume - 0.1f);
-                 if(sound.volume <= 0) sound.Stop();
+             {   if(sound) sound.volume = Mathf.Clamp01(sound.volume - 0.1f);
+                 if(sound && sound.volume <= 0) sound.Stop();
                  // goes back to the first position
                  if(inversionEnabled && !haltMovement)
                  {
@@ -131,8 +131,8 @@ public class PlatformController : MonoBehaviour
             }
             if(touching){
                 Quaternion rotation =  Quaternion.FromToRotation( Vector3.right, 
-                    positions[currentPositionIndex + (invertedMov && !cyclic ? 0 : 0)].position - positions[currentPositionIndex + (invertedMov && !cyclic ? 1 : -1)].position);
-                // The player is moved at the platform's speed along that segment while touching
+                    (Vector2) positions[currentPositionIndex].position - (Vector2) platformObject.transform.position);
+                // The player is moved at the platform's speed towards its target while touching
                 // it.
                 player.transform.position += rotation * Vector3.right * (speed * Time.deltaTime); 
             }

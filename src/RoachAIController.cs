@@ -79,6 +79,8 @@ public class RoachAIController : MonoBehaviour {
 			// resets.
 			if (!somethingAhead & !somethingBelow & !somethingBackBelow)
 				floatingCount++;
+			else
+				floatingCount = 0;
 			if (floatingCount >= 60) {
 				rb.isKinematic = false;
 				floatingCount = 0;

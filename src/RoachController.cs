@@ -51,7 +51,7 @@ public class RoachController : AbstractVulnerable, ILifeform
 			if(boxCollider2D != null) {
 				if(boxCollider2D.CompareTag("Roach")) {
 					if(jumpCounter == 0) {
-						rb.AddForce(new Vector2(UnityEngine.Random.Range(-1, 1) * 0.11f, 0.9f), ForceMode2D.Impulse);
+						rb.AddForce(new Vector2(UnityEngine.Random.Range(-1, 2) * 0.11f, 0.9f), ForceMode2D.Impulse);
 						jumpCounter++;
 					} else {
 						jumpCounter++;

@@ -88,6 +88,7 @@ public class RuneTracer: MonoBehaviour
 			traceTransform.GetComponent<SpriteRenderer>().enabled = false;
 			return;
 		}
+		traceTransform.GetComponent<SpriteRenderer>().enabled = true;
 
 		if(point2.z > 0f) {
 			traceTransform.GetComponent<SpriteRenderer>().sortingLayerName = "Default";

@@ -100,9 +100,8 @@ public class UIManager : MonoBehaviour {
             fadeAlpha += fadeDir * fadeSpeed * Time.fixedDeltaTime;
             fadeAlpha = Mathf.Clamp01(fadeAlpha);
 
-            // At alpha 0 the blackener is left untouched, so the last write (alpha 0) holds once a
-            // fade-in ends.
-            if (fadeAlpha > 0) {
+            // Once a fade-in has written alpha 0, the blackener is left untouched.
+            if (fadeAlpha > 0 || HUD_blackener.color.a > 0) {
                 HUD_blackener_color = HUD_blackener.color;
                 HUD_blackener_color.a = fadeAlpha;
                 HUD_blackener.color = HUD_blackener_color;

@@ -40,6 +40,14 @@ public class ActionTests {
         Assert.InRange(X(back), 390, 410);
         Assert.InRange(X(cyclic), 390, 410);
         Assert.InRange(player.transform.position.x - X(back), -3, 3);
+
+        // a plate that starts short of its first position carries the player there too
+        var ahead = Platform("Ahead", -600, 100);
+        ahead.positions[0].localPosition = new Vector3(100, 0);
+        player.transform.position = new Vector3(-600, 142);
+        Rig.Seconds(1);
+        Assert.InRange(X(ahead), -530, -500);
+        Assert.InRange(player.transform.position.x - X(ahead), -3, 3);
     }
 
     [Fact]
@@ -117,6 +125,10 @@ public class ActionTests {
         Rig.Frames(1);
         Assert.Equal(0, effector.forceMagnitude);
         Assert.False(zone.GetComponent<SpriteRenderer>().enabled);
+        // switched off while the crate is inside: leaving still gives its gravity back
+        crate.transform.position = new Vector3(500, 150);
+        Rig.Frames(1);
+        Assert.Equal(1, crate.GetComponent<Rigidbody2D>().gravityScale);
         player.transform.position = new Vector3(0, 32);
         Rig.Frames(1);
         Assert.Equal(1, rb.gravityScale);
@@ -157,6 +169,14 @@ public class ActionTests {
         Rig.Seconds(1.5f);
         Assert.Equal(life, player.lifePoints);
         Assert.True(cam.position.x < 50);
+        // pressed again within its time, the focus lasts its time after the last press
+        for (int i = 0; i < 2; i++) {
+            Input.SetKey(KeyCode.R, true);
+            Rig.Frames(1);
+            Input.SetKey(KeyCode.R, false);
+            Rig.Seconds(0.6f);
+        }
+        Assert.True(cam.position.x > 300);
     }
 
     [Fact]

@@ -75,6 +75,15 @@ public class CreatureTests {
         Assert.Equal(0, roach.rotation.eulerAngles.z, 0.01f);
         Assert.InRange(roach.position.x, 470, 479);
         Assert.InRange(roach.position.y, 0, 0.1f);
+        // contact lost for a step now and then, never for 60 in a row: it keeps crawling
+        var ai = roach.GetComponent<RoachAIController>();
+        for (int i = 0; i < 70; i++) {
+            ai.whatIsGround = 0;
+            Rig.Frames(1);
+            ai.whatIsGround = 1 << Assets.LevelGeometry;
+            Rig.Frames(1);
+        }
+        Assert.True(rb.isKinematic);
     }
 
     [Fact]

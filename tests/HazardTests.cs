@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 public class HazardTests {
-    static int ActiveFx(FXIndex fx) => GameObject.Find("FX/" + fx + " pool").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf);
+    internal static int ActiveFx(FXIndex fx) => GameObject.Find("FX/" + fx + " pool").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf);
 
     [Fact]
     public void Job26_DeathLiquidSplashesDrownsAndSizesItsZones() {

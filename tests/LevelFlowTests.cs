@@ -97,6 +97,13 @@ public class LevelFlowTests {
         Assert.Equal(0f, GlobalControl.gcInstance.player.transform.position.x);
         Assert.Equal(new[] { true, false }, GlobalControl.gcInstance.savedPlayerData.savedCheckpoints);
         Assert.False(replay.actionsEnabled);
+        // a new scene with no checkpoints keeps the player where the scene put it
+        Rig.Level(() => {
+            GlobalControl.gcInstance.savedPlayerData.SceneID = "elsewhere";
+            Assets.Make("LevelManager").AddComponent<LevelManager>();
+        }, 300);
+        Assert.Equal(300f, GlobalControl.gcInstance.player.transform.position.x);
+        Assert.Equal((Scene, -1), (GlobalControl.gcInstance.savedPlayerData.SceneID, GlobalControl.gcInstance.savedPlayerData.currentCheckpoint));
     }
 
     [Fact]

@@ -180,6 +180,14 @@ public class MatterTests {
         Assert.Equal(100 + damage, p.lifePoints, 0.01);
         Assert.Equal(GameStates.MoveDisabled, Helpers.GetUIManager().gameState);
         Assert.True(p.GetComponent<Rigidbody2D>().velocity.x < 0);
+
+        // killed shortly before its lifespan ends, a unit explodes once
+        Rig.Seconds(2);
+        var e = Aim.Place(72, 2 * R);
+        Rig.Seconds(e.lifespan - 0.3f);
+        e.KillLifeform();
+        Rig.Seconds(0.3f);
+        Assert.Equal(1, HazardTests.ActiveFx(FXIndex.Explosion));
     }
 
     [Fact]

@@ -136,7 +136,7 @@ public class PlayerTests {
         life = p.lifePoints;
         Assert.Equal(0.33f - 0.0033f * life, vignette.intensity.value, 0.001);
         Assert.Equal(0.59f - 0.0059f * life, aberration.intensity.value, 0.001);
-        Assert.Equal(0.42f + 0.58f * life / 100, colour.saturation.value, 0.001);
+        Assert.Equal(-58 + 58 * life / 100, colour.saturation.value, 0.001);
         Assert.Equal(0.65f - 0.01f * life, p.GetComponents<AudioSource>()[1].volume, 0.001);
     }
 

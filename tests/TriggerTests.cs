@@ -67,7 +67,11 @@ public class TriggerTests {
     [Fact]
     public void Job21_ColliderTriggerTimedUndoAndPerpetual() {
         ColliderTrigger timed = null, perpetual = null, own = null, foreign = null;
+        GameObject box = null;
         var player = Rig.Level(() => {
+            box = Assets.Make("Box", null, 900, 300);
+            box.AddComponent<Rigidbody2D>().gravityScale = 0;
+            Assets.Box<BoxCollider2D>(box, 10, 10);
             timed = Zone<ColliderTrigger>("Timed", 0);
             timed.time = 1;
             perpetual = Zone<ColliderTrigger>("Perpetual", 0);
@@ -79,6 +83,9 @@ public class TriggerTests {
         own.colliderToEval = player.GetComponent<Collider2D>();
         Assert.True(timed.actionsEnabled && perpetual.actionsEnabled && own.actionsEnabled);
         Assert.False(foreign.actionsEnabled);
+        // a second body entering restarts the timer
+        Rig.Seconds(0.5f);
+        box.transform.position = new Vector3(0, 60);
         Rig.Seconds(0.9f);
         Assert.True(timed.actionsEnabled);
         Rig.Seconds(0.15f);

@@ -80,7 +80,13 @@ namespace CustomLibrary {
                 return null;
             }
 
-            PlayerData player = JsonUtility.FromJson<PlayerData>(File.ReadAllText(fullPath));
+            PlayerData player;
+            try {
+                player = JsonUtility.FromJson<PlayerData>(File.ReadAllText(fullPath));
+            } catch (ArgumentException) {
+                // A malformed or truncated file is corrupted too.
+                return null;
+            }
 
             // Rebuilds the data with an empty hash so the JSON matches what Save hashed. Every
             // field of PlayerData that Save writes has to be copied here, or no saved file will

@@ -64,8 +64,9 @@ namespace Triggers {
             foreach (AbstractAction action in attachActions) action.DoAction(quickMode);
             foreach (AbstractAction action in _actionComponents) action.DoAction(quickMode);
             callableActions.Invoke();
-            // Each call starts a new timer and keeps only the newest one in _timedUndo.
+            // Each call restarts the timer, so the undo comes time seconds after the last one.
             if (time >= 1 && !perpetual) {
+                if (_timedUndo != null) StopCoroutine(_timedUndo);
                 _timedUndo = TimedUndoActions();
                 StartCoroutine(_timedUndo);
             }

@@ -35,9 +35,10 @@ namespace Triggers {
                     GetComponent<Animator>().SetTrigger("TakeItem");
                 }
             } else {
-                gameObject.SetActive(false);
                 if (useAnimations) {
                     GetComponent<Animator>().SetTrigger("TakeItem");
+                } else {
+                    gameObject.SetActive(false);
                 }
                 // Invoke takes seconds, so a respawn of 5 reactivates the item after 5 seconds.
                 Invoke(nameof(ReEnable), respawn);

@@ -263,6 +263,6 @@ namespace UnityEngine.Rendering.Universal {
     }
 
     public class ColorAdjustments : VolumeComponent {
-        public ClampedFloatParameter saturation = new ClampedFloatParameter { value = 1 };
+        public ClampedFloatParameter saturation = new ClampedFloatParameter();
     }
 }

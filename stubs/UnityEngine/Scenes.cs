@@ -121,7 +121,14 @@ namespace UnityEngine {
                    || Serialization.IsSerializableClass(t) || (t.IsValueType && t.IsDefined(typeof(SerializableAttribute), false));
         }
 
-        public static T FromJson<T>(string json) => (T)Read(JsonNode.Parse(json), typeof(T));
+        /// <summary>A parse error is an ArgumentException, as the engine gives it.</summary>
+        public static T FromJson<T>(string json) {
+            try {
+                return (T)Read(JsonNode.Parse(json), typeof(T));
+            } catch (System.Text.Json.JsonException e) {
+                throw new ArgumentException("JSON parse error: " + e.Message);
+            }
+        }
 
         static object Read(JsonNode node, Type t) {
             if (typeof(Object).IsAssignableFrom(t)) {
