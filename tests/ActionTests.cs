@@ -22,7 +22,7 @@ public class ActionTests {
     static float X(PlatformController p) => p.platformObject.transform.position.x;
 
     [Fact]
-    public void Job24_PlatformCarriesPlayerBackAndForth() {
+    public void PlatformCarriesPlayerBackAndForth() {
         PlatformController back = null, cyclic = null;
         var player = Rig.Level(() => {
             back = Platform("Back", 300, 100);
@@ -51,7 +51,7 @@ public class ActionTests {
     }
 
     [Fact]
-    public void Job24_DoorActionsOpenHaltAndReverse() {
+    public void DoorActionsOpenHaltAndReverse() {
         PlatformController door = null;
         KeyTrigger key = null;
         Animator anim = null, light = null;
@@ -89,7 +89,7 @@ public class ActionTests {
     }
 
     [Fact]
-    public void Job25_GravityZoneAndItsActions() {
+    public void GravityZoneAndItsActions() {
         GravController zone = null;
         KeyTrigger off = null, liquid = null;
         GameObject crate = null;
@@ -143,7 +143,7 @@ public class ActionTests {
     }
 
     [Fact]
-    public void Job25_ActionsOfAKeyTrigger() {
+    public void ActionsOfAKeyTrigger() {
         SpriteRenderer lamp = null;
         var player = Rig.Level(() => {
             var go = Assets.Make("Switch", null, 400, 300);
@@ -180,7 +180,7 @@ public class ActionTests {
     }
 
     [Fact]
-    public void Job25_ModalDialogPausesOrFreezes() {
+    public void ModalDialogPausesOrFreezes() {
         ModalDialogAction pause = null, freeze = null;
         var player = Rig.Level(() => {
             pause = Dialog("Pause", 0);

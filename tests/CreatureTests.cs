@@ -21,7 +21,7 @@ public class CreatureTests {
     }
 
     [Fact]
-    public void Job30_RoachChasesHopsAndAttacks() {
+    public void RoachChasesHopsAndAttacks() {
         Transform chaser = null, biter = null;
         var player = Rig.Level(() => {
             chaser = Roach(-150, 0.05f);
@@ -53,7 +53,7 @@ public class CreatureTests {
     }
 
     [Fact]
-    public void Job30_RoachCrawlsAlongWallsAndTurnsAtEdges() {
+    public void RoachCrawlsAlongWallsAndTurnsAtEdges() {
         Transform roach = null;
         Rig.Level(() => {
             Assets.Ground(490, 2, 20, 4, "Block");
@@ -87,7 +87,7 @@ public class CreatureTests {
     }
 
     [Fact]
-    public void Job32_SecretZoneFadesHidesTheLockerAndItsRunesFollowTheTrigger() {
+    public void SecretZoneFadesHidesTheLockerAndItsRunesFollowTheTrigger() {
         GameObject zone = null, locker = null;
         RuneTracer runes = null;
         Rig.Level(() => {
@@ -125,7 +125,7 @@ public class CreatureTests {
     }
 
     [Fact]
-    public void Job33_TestCharacterJumpsAsThePlayerAndMetricsDrawTheAxis() {
+    public void TestCharacterJumpsAsThePlayerAndMetricsDrawTheAxis() {
         TestCharacter character = null;
         Rig.Load(() => {
             Assets.Ground(0, -50, 2000, 100);

@@ -4,7 +4,7 @@ using Xunit;
 
 public class DamageTests {
     [Fact]
-    public void Job12_FactorsScaleOnlyNegativeModifiers() {
+    public void FactorsScaleOnlyNegativeModifiers() {
         var player = Rig.Level();
         Assets.Set(player, "_fallDamageTake", 0.5f);
         Assert.Equal(80f, player.SetLifePoints(-40, DamageType.Fall), 3);

@@ -5,7 +5,7 @@ using Xunit;
 
 public class FXTests {
     [Fact]
-    public void Job31_FXPoolPlacesActivatesAndFrees() {
+    public void FXPoolPlacesActivatesAndFrees() {
         FXManager bursts = null;
         var player = Rig.Level(() => {
             bursts = Assets.Make("Bursts").AddComponent<FXManager>();

@@ -7,7 +7,7 @@ public class HazardTests {
     internal static int ActiveFx(FXIndex fx) => GameObject.Find("FX/" + fx + " pool").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf);
 
     [Fact]
-    public void Job26_DeathLiquidSplashesDrownsAndSizesItsZones() {
+    public void DeathLiquidSplashesDrownsAndSizesItsZones() {
         DeathLiquidController liquid = null;
         var player = Rig.Level(() => {
             liquid = Assets.DeathLiquid(0, 20, 200, 80);
@@ -41,7 +41,7 @@ public class HazardTests {
     }
 
     [Fact]
-    public void Job27_FallingIntoKillZoneEmptiesLife() {
+    public void FallingIntoKillZoneEmptiesLife() {
         var player = Rig.Level(() => {
             var zone = Assets.Make("KillZone", null, 1200, -200);
             Assets.Box<BoxCollider2D>(zone, 400, 50, true);
@@ -61,7 +61,7 @@ public class HazardTests {
     }
 
     [Fact]
-    public void Job28_TurretBeamDestroysTheTurretInTheWayThenHitsThePlayer() {
+    public void TurretBeamDestroysTheTurretInTheWayThenHitsThePlayer() {
         StaticTurretController turret = null, shield = null;
         var player = Rig.Level(() => {
             turret = Assets.Turret(400, 150);
@@ -82,7 +82,7 @@ public class HazardTests {
     }
 
     [Fact]
-    public void Job28_TurretHoldsFireWhenHiddenBlockedOrOutOfAngleAndShocksWhoComesNear() {
+    public void TurretHoldsFireWhenHiddenBlockedOrOutOfAngleAndShocksWhoComesNear() {
         StaticTurretController near = null;
         var player = Rig.Level(() => {
             Assets.Turret(300, 150);
@@ -127,7 +127,7 @@ public class HazardTests {
     }
 
     [Fact]
-    public void Job29_BombsExplodeOnTouchOrImpactAndARockBreaksTheRegeneratingWall() {
+    public void BombsExplodeOnTouchOrImpactAndARockBreaksTheRegeneratingWall() {
         BreakableController wall = null;
         BombController bomb = null, high = null, low = null;
         ItemsSpawnerController spawner = null;

@@ -46,7 +46,7 @@ public class LevelFlowTests {
     }
 
     [Fact]
-    public void Job05_CheckpointSavesOnceUnlessReusable() {
+    public void CheckpointSavesOnceUnlessReusable() {
         CheckpointController[] cps = null;
         var player = Rig.Level(() => {
             cps = Checkpoints(0, 900);
@@ -74,7 +74,7 @@ public class LevelFlowTests {
     }
 
     [Fact]
-    public void Job06_LevelStartsAtTheSavedCheckpointAndReplaysIt() {
+    public void LevelStartsAtTheSavedCheckpointAndReplaysIt() {
         CheckpointController[] cps = null;
         ColliderTrigger replay = null;
         void Start(string savedScene) => Rig.Level(() => {
@@ -107,7 +107,7 @@ public class LevelFlowTests {
     }
 
     [Fact]
-    public void Job07_DeathFadesAndReloadsTheSavedCheckpoint() {
+    public void DeathFadesAndReloadsTheSavedCheckpoint() {
         var player = Rig.Level(() => Checkpoints(0, 200));
         player.healPoints = 0;
         player.lifePoints = 70;
@@ -134,7 +134,7 @@ public class LevelFlowTests {
     }
 
     [Fact]
-    public void Job08_EscapeAndPauseControlTogglePause() {
+    public void EscapeAndPauseControlTogglePause() {
         Rig.Level(() => Assets.Make("Flow").AddComponent<GameFlowController>());
         var flow = GameObject.Find("Flow").GetComponent<GameFlowController>();
         var toggles = new Action[] { () => Press(KeyCode.Escape), flow.PauseControl, flow.PauseControl, () => Press(KeyCode.Escape) };
@@ -146,7 +146,7 @@ public class LevelFlowTests {
     }
 
     [Fact]
-    public void Job09_LevelExitAskedLoadAndQuit() {
+    public void LevelExitAskedLoadAndQuit() {
         SceneManager.AddScene("h1Next", () => Assets.Make("Next"));
         Rig.Level(() => {
             var exit = Assets.Make("Exit", null, 100, 40);
@@ -182,7 +182,7 @@ public class LevelFlowTests {
     }
 
     [Fact]
-    public void Issue7_HudShowsLifeMatterAndEnabledPowerupSlots() {
+    public void HudShowsLifeMatterAndEnabledPowerupSlots() {
         var player = Rig.Level(() => GlobalControl.gcInstance.savedPlayerData.enabledPowerups[0] = null);
         player.healPoints = 0;
         player.lifePoints = 70;
@@ -195,7 +195,7 @@ public class LevelFlowTests {
     }
 
     [Fact]
-    public void Issue9_ModalDialogShownOncePerSceneAndSaved() {
+    public void ModalDialogShownOncePerSceneAndSaved() {
         CheckpointController[] cps = null;
         ModalDialogAction modal = null;
         ColliderTrigger trigger = null;

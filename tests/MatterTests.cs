@@ -11,7 +11,7 @@ public class MatterTests {
     const float R = Aim.Row;
 
     [Fact]
-    public void Job15_PlaceChainRemoveDecayAndFloat() {
+    public void PlaceChainRemoveDecayAndFloat() {
         var p = Aim.Level(() => {
             Assets.Ground(-150, 100, 20, 200, "Wall");
             var lake = Assets.Make("Lake", null, 216, 60, Assets.LevelGeometry, "DeathLiquid");
@@ -74,7 +74,7 @@ public class MatterTests {
     }
 
     [Fact]
-    public void Job16_OverloadKillsThePlayer() {
+    public void OverloadKillsThePlayer() {
         var p = Aim.Level();
         var device = p.GetComponent<HexMatterDeviceController>();
         device.maxMatterUnits = 1;
@@ -91,7 +91,7 @@ public class MatterTests {
     }
 
     [Fact]
-    public void Job17_PowerupSwitchAndSlots() {
+    public void PowerupSwitchAndSlots() {
         var powerups = Assets.Powerups();
         var p = Aim.Level(() => {
             var pick = Assets.Make("Pickup", null, 80, 32);
@@ -136,7 +136,7 @@ public class MatterTests {
     }
 
     [Fact]
-    public void Job18_PowerupEffects() {
+    public void PowerupEffects() {
         var powerups = Assets.Powerups();
         var p = Aim.Level();
         foreach (var pu in powerups) pu.ImplementPowerup();
@@ -191,7 +191,7 @@ public class MatterTests {
     }
 
     [Fact]
-    public void Job19_Hud() {
+    public void Hud() {
         var powerups = Assets.Powerups();
         var p = Aim.Level();
         var ui = Helpers.GetUIManager();
@@ -217,7 +217,7 @@ public class MatterTests {
     }
 
     [Fact]
-    public void Job20_Zones() {
+    public void Zones() {
         Rig.Load(() => {
             // made before the player, whose device sets the limit that the zone restores
             var zone = Assets.Make("OverloadZone", null, 200, 32);

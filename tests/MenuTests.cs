@@ -38,7 +38,7 @@ public class MenuTests {
     }
 
     [Fact]
-    public void Job01_SlotMenuLabelsSavedSlotsAndOffersContinue() {
+    public void SlotMenuLabelsSavedSlotsAndOffersContinue() {
         Rig.Load(() => { File.WriteAllText(Rig.SaveFile(1), "{}"); Assets.Menu(); });
         Rig.Frames(1);
         var labels = GameObject.Find("Canvas/SlotsMenu").GetComponentsInChildren<Text>().Select(t => t.text);
@@ -50,7 +50,7 @@ public class MenuTests {
     }
 
     [Fact]
-    public void Job02_NewGameAsksBeforeOverwritingThenStartsLvl1() {
+    public void NewGameAsksBeforeOverwritingThenStartsLvl1() {
         Rig.Load(() => { File.WriteAllText(Rig.SaveFile(0), "old"); Assets.Menu(); });
         Rig.Frames(1);
         int starts = Sent("game_start");
@@ -79,7 +79,7 @@ public class MenuTests {
     }
 
     [Fact]
-    public void Job03_LoadGameTakesOnlyAVerifiedSave() {
+    public void LoadGameTakesOnlyAVerifiedSave() {
         Rig.Load(Assets.Menu);
         Rig.Frames(1);
         Save(1, 40);
@@ -99,7 +99,7 @@ public class MenuTests {
     }
 
     [Fact]
-    public void Job04_ContinueLoadsTheLastSlot() {
+    public void ContinueLoadsTheLastSlot() {
         Rig.Load(Assets.Menu);
         Rig.Frames(1);
         SceneManager.AddScene("h1Saved", () => { });

@@ -48,7 +48,7 @@ static class Aim {
 
 public class PlayerTests {
     [Fact]
-    public void Job10_WalkJumpCrouch() {
+    public void WalkJumpCrouch() {
         var p = Rig.Level(() => {
             // a low beam over x = 250 (a trigger: the stand-in's body keeps its standing height)
             var beam = Assets.Make("LowBeam", null, 250, 45, Assets.LevelGeometry);
@@ -106,7 +106,7 @@ public class PlayerTests {
     }
 
     [Fact]
-    public void Job11_FallDamageRegenerationAndEffects() {
+    public void FallDamageRegenerationAndEffects() {
         var p = Rig.Level();
         var rb = p.GetComponent<Rigidbody2D>();
         p.transform.position = new Vector3(0, 400);
@@ -141,7 +141,7 @@ public class PlayerTests {
     }
 
     [Fact]
-    public void Job13_CameraFollowsStopsAtLimitsAndHandsFocus() {
+    public void CameraFollowsStopsAtLimitsAndHandsFocus() {
         var p = Aim.Level(() => {
             Assets.Box<BoxCollider2D>(Assets.Make("Limit", null, -300, 0, Assets.CameraLimit), 40, 2000, true);
             var focus = Assets.Make("Focus", null, 900, 300);
@@ -175,7 +175,7 @@ public class PlayerTests {
     static T Hidden<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
     [Fact]
-    public void Job14_AimFlipsAndHexCursorSnaps() {
+    public void AimFlipsAndHexCursorSnaps() {
         var p = Aim.Level();
         var line = p.torsoController.aimLine.GetComponent<LineRenderer>();
         var hex = GameObject.Find("HexSprite(Clone)");

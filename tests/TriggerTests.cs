@@ -25,7 +25,7 @@ public class TriggerTests {
     }
 
     [Fact]
-    public void Job21_KeyTriggerDoesAndUndoes() {
+    public void KeyTriggerDoesAndUndoes() {
         KeyTrigger any = null, all = null;
         RuneTracer runes = null;
         int done = 0, undone = 0;
@@ -65,7 +65,7 @@ public class TriggerTests {
     }
 
     [Fact]
-    public void Job21_ColliderTriggerTimedUndoAndPerpetual() {
+    public void ColliderTriggerTimedUndoAndPerpetual() {
         ColliderTrigger timed = null, perpetual = null, own = null, foreign = null;
         GameObject box = null;
         var player = Rig.Level(() => {
@@ -97,7 +97,7 @@ public class TriggerTests {
     }
 
     [Fact]
-    public void Job21_PickUpTriggerRespawnsOrIsDestroyed() {
+    public void PickUpTriggerRespawnsOrIsDestroyed() {
         PickUpTrigger respawning = null, once = null;
         int taken = 0;
         var player = Rig.Level(() => {
@@ -124,7 +124,7 @@ public class TriggerTests {
     }
 
     [Fact]
-    public void Issue8_LifeformTriggerFollowsHealth() {
+    public void LifeformTriggerFollowsHealth() {
         BreakableController wall = null;
         SpriteRenderer cracks = null;
         Rig.Level(() => {
@@ -160,7 +160,7 @@ public class TriggerTests {
     }
 
     [Fact]
-    public void Job22_SphereSocketTakesOnlyItsOwnItem() {
+    public void SphereSocketTakesOnlyItsOwnItem() {
         ItemsSpawnerController own = null, foreign = null;
         SphereSocketTrigger socket = null;
         SpriteRenderer lamp = null;
@@ -213,7 +213,7 @@ public class TriggerTests {
     }
 
     [Fact]
-    public void Job23_WeightButtonPressedAndReleased() {
+    public void WeightButtonPressedAndReleased() {
         WeightButtonCtrl ctrl = null;
         SpriteRenderer lamp = null;
         var player = Rig.Level(() => {
