@@ -29,7 +29,7 @@ public class ArmAimController : MonoBehaviour {
 		}
 		Vector2 destPoint = Helpers.GetPointOnScreen();
 		Vector2 my_pos = transform.position;
-		Vector2 diferencia = (Vector2)destPoint - my_pos;
+		Vector2 diferencia = destPoint - my_pos;
 
 		float angle;
 		angle = Vector2.Angle(Vector2.right, diferencia);

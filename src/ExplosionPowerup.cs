@@ -34,7 +34,7 @@ public class ExplosionPowerup : AbstractPowerup {
 					if (rb != null) {
 						// Pushes the lifeform away from the unit along a normalized direction with
 						// a fixed force.
-						Vector2 direction = (Vector2) (collider.transform.position - matterUnit.transform.position);
+						Vector2 direction = collider.transform.position - matterUnit.transform.position;
 						direction /= direction.magnitude;
 						rb.AddForce(direction * 6000);
 					}

@@ -66,7 +66,7 @@ public class FXController : MonoBehaviour, IFx {
 
         if (_audioSource != null && sounds.Length > 0) {
             // The int Random.Range excludes the maximum, so r is always a valid index.
-            int r = (int)Mathf.Round(Random.Range(0, sounds.Length));
+            int r = Random.Range(0, sounds.Length);
 
             // Volume falls off linearly with distance from the character and is silent at 700 or
             // more; at 350 it is 0.5.

@@ -23,7 +23,7 @@ public class GameFlowController: MonoBehaviour
 	public void AskAndLoadLevel(string level = "")
 	{
 		// The level loads only if the player confirms. Declining does nothing.
-		Helpers.YesNoDialog(new UnityEngine.Events.UnityAction(() => { gameUI.LoadLevel(level); })
+		Helpers.YesNoDialog(() => { gameUI.LoadLevel(level); }
 		                                   , null
 		                                   , "Are you sure you want to continue?"
 		                                   , "All progress done since last checkpoint save will be lost.");

@@ -59,7 +59,7 @@ public class HexMatterDeviceController : MonoBehaviour {
 		_audioSource = GetComponents<AudioSource>()[0];
 	}
 	void InitMatterUnit(int i){
-		GameObject newUnit = (GameObject)Instantiate(matterUnit);
+		GameObject newUnit = Instantiate(matterUnit);
 		newUnit.transform.parent = unitsGroup.transform;
 		newUnit.GetComponent<MatterUnitEnvController>().device = this;
 		newUnit.name = "matterUnit" + i;

@@ -138,7 +138,7 @@ public class ItemsSpawnerController : MonoBehaviour
             {
                 // Launch direction is the spawner's local right axis; at 180 degrees rotation it
                 // goes left.
-                Vector2 angleVector = (Vector2)(transform.rotation * Vector2.right);
+                Vector2 angleVector = transform.rotation * Vector2.right;
                 itemRb.AddForce(angleVector * force);
             }
         }

@@ -41,7 +41,7 @@ public class NoMatterZoneController : AbstractAction
        if(inhibitorEnabled){
            // Runs every frame, so matter units keep their shortened life span only while they stay
            // inside the circle.
-           _matterUnits = Physics2D.OverlapCircleAll((Vector2) transform.position, radius, whatIsMatter);
+           _matterUnits = Physics2D.OverlapCircleAll(transform.position, radius, whatIsMatter);
             foreach (Collider2D c in _matterUnits)
             {   
                 if(c.gameObject.activeSelf){

@@ -74,7 +74,7 @@ public class PlatformController : MonoBehaviour
 
                  // move towards the target
                  if(!cyclic) inversionEnabled = true;
-                 Vector2 direction = (Vector2) platformObject.transform.position;
+                 Vector2 direction = platformObject.transform.position;
                  Vector2 target;
                  if(quitAndInvert) 
                  {
@@ -90,7 +90,7 @@ public class PlatformController : MonoBehaviour
                 // The platform only moves when there is an AudioSource on this object.
                 if(sound) platformObject.transform.position = Vector2.MoveTowards(direction, target, speed * Time.deltaTime);
 
-                 direction = (Vector2) platformObject.transform.position;           
+                 direction = platformObject.transform.position;           
                 
                  // Reduce distance
                  if (Vector3.Distance(direction, target) < 0.001)

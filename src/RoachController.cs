@@ -65,7 +65,7 @@ public class RoachController : AbstractVulnerable, ILifeform
 			
 			// A hit means level geometry blocks the line of sight, so the roach only reacts to a
 			// visible player.
-			bool playerDetected = (bool)Physics2D.Linecast(transform.position, player.transform.position, LayerMask.GetMask("LevelGeometry"));
+			bool playerDetected = Physics2D.Linecast(transform.position, player.transform.position, LayerMask.GetMask("LevelGeometry"));
 			if(!playerDetected) {
 				float relativePositionX = player.transform.position.x - transform.position.x;
 				direction = relativePositionX < 0? -1: 1;

@@ -75,7 +75,7 @@ public class RuneTracer: MonoBehaviour
 		traces = new GameObject[tracePoints.Length - 1 + customTracesContainer.childCount];
 		for(int i = 0; i < tracePoints.Length - 1; i++) {
 			
-			traces[i] = (GameObject)Instantiate(runeRenderer);
+			traces[i] = Instantiate(runeRenderer);
 		}		
 		
 	}

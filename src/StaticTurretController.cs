@@ -78,7 +78,7 @@ public class StaticTurretController : AbstractVulnerable, ILifeform
 		if (gameUI.gameState != GameStates.InGame || !turretRenderer.isVisible)
 			return;
 
-		if((bool)Physics2D.Linecast(transform.position, player.transform.position, LayerMask.GetMask("LevelGeometry")))
+		if(Physics2D.Linecast(transform.position, player.transform.position, LayerMask.GetMask("LevelGeometry")))
 			return;
 		
 		rateOfFireTimer += Time.deltaTime;
@@ -108,7 +108,7 @@ public class StaticTurretController : AbstractVulnerable, ILifeform
 			
 			var spawnPosition = transform.position + turretRotate.transform.right * 0.5f;
 			turretRotate.transform.rotation = q;
-			var bulletInstance = (GameObject)Instantiate(bullet, spawnPosition, rotationY);
+			var bulletInstance = Instantiate(bullet, spawnPosition, rotationY);
 			// Then the bullet is pushed forward by half its sprite width so it starts clear of the
 			// turret.
 			bulletInstance.GetComponent<LaserBeamController>().damage = damage;
