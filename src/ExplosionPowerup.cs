@@ -11,9 +11,7 @@ public class ExplosionPowerup : AbstractPowerup {
 	}
 
 	public override void OnMatterLifeTime(MatterUnitEnvController matterUnit) {
-		var proportionTime = (matterUnit.age) / matterUnit.lifespan;
-		var auxColor = new Color(1.0f, 0.1f, 0.0f);
-		matterUnit.light2D.color = auxColor;
+		matterUnit.light2D.color = new Color(1.0f, 0.1f, 0.0f);
 	}
 
 	public override void OnMatterDecayInit(MatterUnitEnvController matterUnit) {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Triggers;
 using CustomLibrary;
-using Type = CustomLibrary.DamageType;
 
 [AddComponentMenu("Triggers and actions/Actions/Lifepoints alter action")]
 public class LifepointsAlterAction : AbstractAction {

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
 using CustomLibrary;
-using Type = CustomLibrary.DamageType;
 
 public class StaticTurretController : AbstractVulnerable, ILifeform
 {

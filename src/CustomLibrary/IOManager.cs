@@ -146,12 +146,7 @@ namespace CustomLibrary {
          */
         public static PlayerData QuietReload() {
             // Reads the current slot from disk without replacing the live data.
-            PlayerData playerData = LoadFile(GlobalControl.gcInstance.savedPlayerData.slot);
-            if (playerData != null) {
-                return playerData;
-            }
-
-            return null;
+            return LoadFile(GlobalControl.gcInstance.savedPlayerData.slot);
         }
     }
 }
