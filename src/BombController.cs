@@ -133,7 +133,7 @@ public class BombController : AbstractVulnerable, ILifeform, IGameItem {
 	private void KillLifeform(float time = 0) {
         Quaternion quat = Quaternion.FromToRotation(Vector2.down, prevVelocity);
         
-        Helpers.GetFXManager().InstantiateFX(0, collisionPoint, null, true, quat);
+        Helpers.GetFXManager().InstantiateFX((int)FXIndex.Explosion, collisionPoint, null, true, quat);
 
         
         sprite.enabled = false;

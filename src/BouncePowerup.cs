@@ -37,7 +37,7 @@ public class BouncePowerup : AbstractPowerup {
 			if (collider.CompareTag("Projectile")) {
 				FXManager fxManager = Helpers.GetFXManager();
 				// A null return from a full FX pool would make the next line throw.
-				GameObject fx = fxManager.InstantiateFX(2, collider.transform.position + collider.transform.right * 25);
+				GameObject fx = fxManager.InstantiateFX((int)FXIndex.Spark, collider.transform.position + collider.transform.right * 25);
 				Vector3 rotation = collider.transform.rotation.eulerAngles;
 				fx.transform.rotation = Quaternion.Euler(new Vector3(rotation.x, rotation.y, rotation.z + 90));
 				collider.transform.Rotate(0, 0, 180 + UnityEngine.Random.Range(-5, 5));

@@ -16,7 +16,7 @@ public class ExplosionPowerup : AbstractPowerup {
 
 	public override void OnMatterDecayInit(MatterUnitEnvController matterUnit) {
 		FXManager fxManager = Helpers.GetFXManager();
-		fxManager.InstantiateFX(0, matterUnit.transform.position + Vector3.up * 0.25f);
+		fxManager.InstantiateFX((int)FXIndex.Explosion, matterUnit.transform.position + Vector3.up * 0.25f);
 
 		// Overlap has no layer mask, so every collider within radius is examined.
 		Collider2D[] hit = Physics2D.OverlapCircleAll(matterUnit.transform.position, radius);

@@ -71,7 +71,7 @@ public class HexMatterDeviceController : MonoBehaviour {
 		if (matterCount > maxMatterUnits){
 			overloadSignColor.a = 0; 
 			if(!playerKilled){
-				Helpers.GetFXManager().InstantiateFX(0, transform.position + Vector3.up * 0.25f);
+				Helpers.GetFXManager().InstantiateFX((int)FXIndex.Explosion, transform.position + Vector3.up * 0.25f);
 				GetComponent<Rigidbody2D>()
 					.AddForce(new Vector2(UnityEngine.Random.Range(-1, 2),1) * 110, ForceMode2D.Impulse);
 				Helpers.GetCharacter().SetLifePoints(-1000, DamageType.Explosion);
@@ -215,7 +215,7 @@ public class HexMatterDeviceController : MonoBehaviour {
 			Vector2 pLast = pLastMUnit.position;
 			Vector2 last = matter.transform.position;
 			float distanceUnits = Vector2.Distance(pLast, last);
-			if((int)distanceUnits <= 48){
+			if((int)distanceUnits <= hexDist){
 				matterController.lastMUnit = pLastMUnit;
 			}
 		}

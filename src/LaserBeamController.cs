@@ -48,9 +48,9 @@ public class LaserBeamController : MonoBehaviour {
 			FXManager fxManager = Helpers.GetFXManager();
 			GameObject hit = null;
 			if (hitCharacter) {
-				hit = fxManager.InstantiateFX(4, transform.position + transform.right * endOfBullet);
+				hit = fxManager.InstantiateFX((int)FXIndex.Hit, transform.position + transform.right * endOfBullet);
 			} else {
-				hit = fxManager.InstantiateFX(2, transform.position + transform.right * endOfBullet);
+				hit = fxManager.InstantiateFX((int)FXIndex.Spark, transform.position + transform.right * endOfBullet);
 			}
 
 			Vector3 rotation = transform.rotation.eulerAngles;

@@ -38,7 +38,7 @@ public class MatterUnitEnvController : MonoBehaviour, ILifeform
         decayMode = false;
         floating = false;
         rb.bodyType = RigidbodyType2D.Static;
-        matterRenderer.color = new Color(1, 1, 1, 1);
+        matterRenderer.color = Color.white;
         joint.enabled = false;
         joint.connectedBody = null;
         // Paired with the decrement in DestroyMatter; a disable without the decay animation leaves

@@ -69,7 +69,7 @@ public class SphereRockController : AbstractVulnerable, ILifeform, IGameItem
 
     void KillLifeform(float time = 0)
     {
-        CustomLibrary.Helpers.GetFXManager().InstantiateFX(3, transform.position);
+        CustomLibrary.Helpers.GetFXManager().InstantiateFX((int)FXIndex.Dust, transform.position);
         if(poolController == null)
             Destroy(gameObject, 0);
             else{

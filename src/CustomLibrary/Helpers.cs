@@ -22,9 +22,7 @@ namespace CustomLibrary {
             // This is the z = 0 plane where the 2D scene lies; the hit point is where the camera
             // ray meets it.
             var plane = new Plane(Vector3.forward,
-                new Vector3(0,
-                    0,
-                    0));
+                Vector3.zero);
             plane.Raycast(ray,
                 out float intersectionDistance);
             return ray.GetPoint(intersectionDistance); // Point on screen to produce movement
