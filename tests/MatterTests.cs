@@ -192,8 +192,8 @@ public class MatterTests {
 
     [Fact]
     public void Hud() {
-        var p = Aim.Level();
         var powerups = Assets.Powerups();
+        var p = Aim.Level();
         var ui = Helpers.GetUIManager();
         var device = p.GetComponent<HexMatterDeviceController>();
         float fade = ui.HUD_blackener.color.a;

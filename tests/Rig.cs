@@ -10,7 +10,9 @@ using Xunit;
 static class Rig {
     static int scenes;
 
-    static Rig() {
+    /// <summary>Runs as the tests load, before any test makes the powerups that read the Resources.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Setup() {
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId));
         Assets.Setup();
     }
