@@ -107,10 +107,10 @@ public abstract class AbstractPowerup : ScriptableObject {
 	/// event.
 	/// </summary>
 	public virtual void ImplementPowerup() {
-		var prlms = GlobalControl.gcInstance.usablePowerups;
+		var usablePowerups = GlobalControl.gcInstance.usablePowerups;
 
-		for (var i = 0; i < prlms.Length; i++) {
-			if (prlms[i] == this) {
+		for (var i = 0; i < usablePowerups.Length; i++) {
+			if (usablePowerups[i] == this) {
 				// Assumes enabledPowerups has the same length as usablePowerups, as PlayerData's
 				// constructor makes it.
 				GlobalControl.gcInstance.savedPlayerData.enabledPowerups[i] = this;

@@ -11,15 +11,15 @@ public class AimActionsController : MonoBehaviour {
 
 	void Update() {
 		if (CustomLibrary.MatterInputManager.IsThereInput(CustomLibrary.MatterInputManager.MatterInputType.Right)) {
-			var hTag = Physics2D.OverlapPoint(CustomLibrary.Helpers.GetPointOnScreen(), whatIsGeometry);
-			if (hTag != null) {
-				var hTagItem = hTag.GetComponent<CustomLibrary.IGameItem>();
-				var hTagTrig = hTag.GetComponent<Triggers.SphereSocketTrigger>();
+			var pointed = Physics2D.OverlapPoint(CustomLibrary.Helpers.GetPointOnScreen(), whatIsGeometry);
+			if (pointed != null) {
+				var pointedItem = pointed.GetComponent<CustomLibrary.IGameItem>();
+				var pointedSocket = pointed.GetComponent<Triggers.SphereSocketTrigger>();
 				currentTrigger = null;
-				if (hTagItem != null && hTagItem.PoolController != null) {
-				  	currentTrigger = hTagItem.PoolController.trigger;   
-				} else if (hTagTrig != null) {
-					currentTrigger = hTagTrig;
+				if (pointedItem != null && pointedItem.PoolController != null) {
+				  	currentTrigger = pointedItem.PoolController.trigger;   
+				} else if (pointedSocket != null) {
+					currentTrigger = pointedSocket;
 				}
 				if (currentTrigger != null && currentTrigger.itemAttached) {
 					currentTrigger.UndoActions();

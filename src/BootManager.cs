@@ -24,22 +24,22 @@ public class BootManager : MonoBehaviour
             int currentIndex = i;
             // Slots stack downward 50 units apart, starting at 320; slot 3 sits at 170.
             Vector3 initPos = new Vector3(0, 320 - 50 * i);
-            GameObject g = Instantiate(slotButton);
-            g.transform.position = initPos;
-            g.transform.SetParent(slotsMenu.transform, false);
+            GameObject button = Instantiate(slotButton);
+            button.transform.position = initPos;
+            button.transform.SetParent(slotsMenu.transform, false);
             // Clicks call ManageButtonClick with that copied slot number.
-            g.GetComponent<Button>().onClick.AddListener(delegate { ManageButtonClick(currentIndex); });
+            button.GetComponent<Button>().onClick.AddListener(delegate { ManageButtonClick(currentIndex); });
 
             // A slot is taken when its progress file exists; the file number starts at 0 while the
             // label starts at 1.
             if (File.Exists(Path.Combine(Application.persistentDataPath, "playerProgress_" +  i.ToString() + ".json")))
             {
-                g.GetComponentInChildren<Text>().text = "Slot " + (i + 1); 
+                button.GetComponentInChildren<Text>().text = "Slot " + (i + 1); 
                 hasAnyFile = true; 
             }
             else
             {
-                g.GetComponentInChildren<Text>().text = "Empty slot";
+                button.GetComponentInChildren<Text>().text = "Empty slot";
             }
         }
         // Continue is only offered when at least one slot has a save.
@@ -49,8 +49,8 @@ public class BootManager : MonoBehaviour
     public void ContinueLastGame()
     {
         // Reads the last slot record; throws if that file is missing.
-        LastSlot obj = JsonUtility.FromJson<LastSlot>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "lastSlot.json")));
-        if (IOManager.Load(obj.slot))
+        LastSlot lastSlot = JsonUtility.FromJson<LastSlot>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "lastSlot.json")));
+        if (IOManager.Load(lastSlot.slot))
         {
             Helpers.LoadLevel(GlobalControl.gcInstance.savedPlayerData.SceneID);
         }

@@ -10,11 +10,11 @@ public class ChangeSceneController : MonoBehaviour
     private void OnTriggerEnter2D(Collider2D other) {
         if(other.tag == "Player"){
           string scene = SceneManager.GetActiveScene().name;
-          Dictionary<string, object> xyz = new Dictionary<string, object>();
+          Dictionary<string, object> eventData = new Dictionary<string, object>();
           // Sends how long this level took before the next one loads.
-          xyz.Add("time_elapsed",Time.timeSinceLevelLoad);
+          eventData.Add("time_elapsed",Time.timeSinceLevelLoad);
   
-          UnityEngine.Analytics.AnalyticsEvent.LevelComplete(scene, xyz);
+          UnityEngine.Analytics.AnalyticsEvent.LevelComplete(scene, eventData);
         
           Helpers.LoadLevel(sceneName);
         }

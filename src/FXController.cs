@@ -65,14 +65,14 @@ public class FXController : MonoBehaviour, IFx {
         }
 
         if (_audioSource != null && sounds.Length > 0) {
-            // The int Random.Range excludes the maximum, so r is always a valid index.
-            int r = Random.Range(0, sounds.Length);
+            // The int Random.Range excludes the maximum, so soundIndex is always a valid index.
+            int soundIndex = Random.Range(0, sounds.Length);
 
             // Volume falls off linearly with distance from the character and is silent at 700 or
             // more; at 350 it is 0.5.
-            var distance = Mathf.Clamp(700 - Vector2.Distance(transform.position, Helpers.GetCharacter().transform.position), 0, 700) / 700;
-            if (distance > 0) {
-                _audioSource.PlayOneShot(sounds[r], distance);
+            var volume = Mathf.Clamp(700 - Vector2.Distance(transform.position, Helpers.GetCharacter().transform.position), 0, 700) / 700;
+            if (volume > 0) {
+                _audioSource.PlayOneShot(sounds[soundIndex], volume);
             }
         }
     }

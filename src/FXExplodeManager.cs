@@ -24,9 +24,9 @@ public class FXExplodeManager : MonoBehaviour, IFx {
 		FXDust.Play();
 
         // Same fall-off as other effects: full volume at the character, silent at 700 units.
-        var distance = Mathf.Clamp(700 - Vector2.Distance(transform.position, Helpers.GetCharacter().transform.position), 0, 700) / 700;
-        if (distance > 0) {
-            GetComponent<AudioSource>().PlayOneShot(sound, distance);
+        var volume = Mathf.Clamp(700 - Vector2.Distance(transform.position, Helpers.GetCharacter().transform.position), 0, 700) / 700;
+        if (volume > 0) {
+            GetComponent<AudioSource>().PlayOneShot(sound, volume);
         }
         
 	}

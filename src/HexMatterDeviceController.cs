@@ -84,18 +84,18 @@ public class HexMatterDeviceController : MonoBehaviour {
 	string powerUpName;
 	void Update () {
 	  	positionPoint = Helpers.GetPointOnScreen();		
-		var hitO = Physics2D.LinecastAll(transform.position, positionPoint, aimCollisionLayerMask);
+		var aimHits = Physics2D.LinecastAll(transform.position, positionPoint, aimCollisionLayerMask);
 		
 		// Placement is allowed only if every obstacle along the aim line is tagged MatterTrans or
 		// is a trigger.
-		bool treatAll = true;
-		foreach (var hit in hitO) {
+		bool aimClear = true;
+		foreach (var hit in aimHits) {
 			if(!hit.collider.CompareTag("MatterTrans") && !hit.collider.isTrigger){
-				treatAll = false;
+				aimClear = false;
 				break;
 			}
 		}
-		if( treatAll ) {
+		if( aimClear ) {
 			if(!hexDisabled){
 				// Same hex snapping as the grid cursor, so the preview and the placed unit line
 				// up.
@@ -116,8 +116,8 @@ public class HexMatterDeviceController : MonoBehaviour {
 			matterEnabled = false;
 		}
 		if (MatterInputManager.IsThereInput(MatterInputManager.MatterInputType.Right)) {
-	   		Collider2D[] overlapT = Physics2D.OverlapPointAll(positionPoint);
-			foreach (var hit in overlapT) {
+	   		Collider2D[] pointOverlaps = Physics2D.OverlapPointAll(positionPoint);
+			foreach (var hit in pointOverlaps) {
 				if(hit.CompareTag("MatterUnit")){
 					// Shortening the lifespan to 0.05 removes the first matter unit under the
 					// point almost at once.

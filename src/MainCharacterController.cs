@@ -125,17 +125,17 @@ public class MainCharacterController : AbstractVulnerable, ILifeform, iCameraGue
             rb.velocity = new Vector2(horizontalMove * maxSpeed * movementFactor, rb.velocity.y);
             
             //play fall sound
-            float horVelFallThresholdMin = -200;
-            float horVelFallThresholdMax = -520;
+            float fallVelThresholdMin = -200;
+            float fallVelThresholdMax = -520;
             // Landing is detected as vertical speed near zero after a step with downward speed
             // beyond -200.
-            if(Mathf.Abs(rb.velocity.y) < 0.001 && prevVerticalVel < horVelFallThresholdMin)
+            if(Mathf.Abs(rb.velocity.y) < 0.001 && prevVerticalVel < fallVelThresholdMin)
             {
                 if (gameUI.gameState != GameStates.MoveDisabled)
                 {
                     // Volume scales from 0 at -200 to 1 at -520; e.g. a landing from -360 gives
                     // (360-200)/320 = 0.5, jittered by ±0.017 and clamped to 0..1.
-                    float vol = Mathf.Abs((-prevVerticalVel + horVelFallThresholdMin) / (horVelFallThresholdMin - horVelFallThresholdMax));
+                    float vol = Mathf.Abs((-prevVerticalVel + fallVelThresholdMin) / (fallVelThresholdMin - fallVelThresholdMax));
                     _audioSource.PlayOneShot(audioClips[7], Mathf.Clamp01(UnityEngine.Random.Range(vol - 0.017f, vol + 0.017f)));
                 }
             }
@@ -318,11 +318,11 @@ public class MainCharacterController : AbstractVulnerable, ILifeform, iCameraGue
         }
         else if(lifePoints > 0)
         {
-            const float PITCH_FACTOR_P1 = 0.65f;
-            const float PITCH_FACTOR_P0 = -0.01f;
+            const float BREATH_VOLUME_P1 = 0.65f;
+            const float BREATH_VOLUME_P0 = -0.01f;
             // Volume is 0.65 - 0.01*life: 0.55 at 10 life, 0 at 65 and above.
             _breathAudioSource.volume = 
-                Mathf.Clamp(lifePoints * PITCH_FACTOR_P0 + PITCH_FACTOR_P1, 0f, 1f);
+                Mathf.Clamp(lifePoints * BREATH_VOLUME_P0 + BREATH_VOLUME_P1, 0f, 1f);
         }
         //check if in game, if not return - no game control
         if(gameUI.gameState == GameStates.InGame || gameUI.gameState == GameStates.MoveDisabled)
@@ -397,9 +397,9 @@ public class MainCharacterController : AbstractVulnerable, ILifeform, iCameraGue
         {
             if (damageType == DamageType.Drown)
             {
-                Collider2D[] LineCast = Physics2D.OverlapCircleAll(groundCheck.position + Vector3.up*50, groundRadius, LayerMask.GetMask("LevelGeometry")); // slow
+                Collider2D[] bodyOverlaps = Physics2D.OverlapCircleAll(groundCheck.position + Vector3.up*50, groundRadius, LayerMask.GetMask("LevelGeometry")); // slow
                 bool inLiquid = false;
-                foreach (Collider2D c in LineCast)
+                foreach (Collider2D c in bodyOverlaps)
                     if (c.tag == "DeathLiquid")
                     { 
                         inLiquid = true;

@@ -105,13 +105,13 @@ public class MatterUnitEnvController : MonoBehaviour, ILifeform
         if (this.allowMatterUpdating)
         {
             //play water sound
-            AudioSource a = GetComponent<AudioSource>();
-            if (!a.isPlaying)
+            AudioSource audioSource = GetComponent<AudioSource>();
+            if (!audioSource.isPlaying)
             {
-                a.clip = device.audioClips[1];
-                a.loop = true;
-                a.pitch = UnityEngine.Random.Range(0.8f, 1.2f);
-                a.Play();
+                audioSource.clip = device.audioClips[1];
+                audioSource.loop = true;
+                audioSource.pitch = UnityEngine.Random.Range(0.8f, 1.2f);
+                audioSource.Play();
             }
 
             currentPowerup.OnMatterLifeTime(this);

@@ -20,10 +20,10 @@ public class ModalDialogAction : Triggers.AbstractAction
         if (quick)
             return true;
         // Only the first record for the current scene is used.
-        var m = GlobalControl.gcInstance.savedPlayerData.modalsPerScene.Where(c => c != null && c.sceneName == SceneManager.GetActiveScene().name).ToArray();
-        if (m.Length > 0)
+        var sceneModals = GlobalControl.gcInstance.savedPlayerData.modalsPerScene.Where(c => c != null && c.sceneName == SceneManager.GetActiveScene().name).ToArray();
+        if (sceneModals.Length > 0)
         {
-            string[] keys = m[0].csvModalKeys.Split(',');
+            string[] keys = sceneModals[0].csvModalKeys.Split(',');
             // Splitting an empty string yields one empty key, which is removed.
             if (keys.Length == 1 && keys[0] == "")
                 keys = new string[0];
@@ -35,7 +35,7 @@ public class ModalDialogAction : Triggers.AbstractAction
                     return true;
                 }
             }
-            m[0].csvModalKeys += m[0].csvModalKeys.Length > 0 ? "," + key : key;
+            sceneModals[0].csvModalKeys += sceneModals[0].csvModalKeys.Length > 0 ? "," + key : key;
         }
         else
         {

@@ -74,7 +74,7 @@ public class PlatformController : MonoBehaviour
 
                  // move towards the target
                  if(!cyclic) inversionEnabled = true;
-                 Vector2 direction = platformObject.transform.position;
+                 Vector2 currentPosition = platformObject.transform.position;
                  Vector2 target;
                  if(quitAndInvert) 
                  {
@@ -88,12 +88,12 @@ public class PlatformController : MonoBehaviour
                  else     
                     target = currentPositionIndex > -1 ? (Vector2) positions[currentPositionIndex].position : initialPosition;
                 // The platform only moves when there is an AudioSource on this object.
-                if(sound) platformObject.transform.position = Vector2.MoveTowards(direction, target, speed * Time.deltaTime);
+                if(sound) platformObject.transform.position = Vector2.MoveTowards(currentPosition, target, speed * Time.deltaTime);
 
-                 direction = platformObject.transform.position;           
+                 currentPosition = platformObject.transform.position;           
                 
                  // Reduce distance
-                 if (Vector3.Distance(direction, target) < 0.001)
+                 if (Vector3.Distance(currentPosition, target) < 0.001)
                      // Incrementa index, percorri tutti i punti, poi riparti da punto 1
                      currentPositionIndex += (invertedMov && !cyclic) ? -1 : 1;
              }

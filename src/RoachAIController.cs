@@ -118,8 +118,8 @@ public class RoachAIController : MonoBehaviour {
 				}
 
 				// Moves along local left, the roach's forward, at speed units per second.
-				Vector2 p = transform.position + transform.rotation * Vector2.left * 2;
-				transform.position = Vector3.MoveTowards(transform.position, p, speed * Time.deltaTime);
+				Vector2 target = transform.position + transform.rotation * Vector2.left * 2;
+				transform.position = Vector3.MoveTowards(transform.position, target, speed * Time.deltaTime);
 			}
 		}
 

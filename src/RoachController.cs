@@ -47,9 +47,9 @@ public class RoachController : AbstractVulnerable, ILifeform
 		if(!verticalRotation) {
 			// Probes 0.30 units straight below the parent. Another roach there makes this one hop
 			// off it.
-			Collider2D boxCollider2D = Physics2D.OverlapPoint(transform.parent.position + Quaternion.Euler(0, 0, -90f) * Vector3.right * 0.30f, LayerMask.GetMask("Lifeform"));
-			if(boxCollider2D != null) {
-				if(boxCollider2D.CompareTag("Roach")) {
+			Collider2D colliderBelow = Physics2D.OverlapPoint(transform.parent.position + Quaternion.Euler(0, 0, -90f) * Vector3.right * 0.30f, LayerMask.GetMask("Lifeform"));
+			if(colliderBelow != null) {
+				if(colliderBelow.CompareTag("Roach")) {
 					if(jumpCounter == 0) {
 						rb.AddForce(new Vector2(UnityEngine.Random.Range(-1, 2) * 0.11f, 0.9f), ForceMode2D.Impulse);
 						jumpCounter++;
@@ -65,8 +65,8 @@ public class RoachController : AbstractVulnerable, ILifeform
 			
 			// A hit means level geometry blocks the line of sight, so the roach only reacts to a
 			// visible player.
-			bool playerDetected = Physics2D.Linecast(transform.position, player.transform.position, LayerMask.GetMask("LevelGeometry"));
-			if(!playerDetected) {
+			bool playerHidden = Physics2D.Linecast(transform.position, player.transform.position, LayerMask.GetMask("LevelGeometry"));
+			if(!playerHidden) {
 				float relativePositionX = player.transform.position.x - transform.position.x;
 				direction = relativePositionX < 0? -1: 1;
 				if(Mathf.Abs(relativePositionX) < 0.03f)
@@ -143,10 +143,10 @@ public class RoachController : AbstractVulnerable, ILifeform
 		// Negative delays are treated as immediate.
 		if(time < 0)
 			time = 0;
-		StartCoroutine(RestartLevel(time));
+		StartCoroutine(DieAfter(time));
 	}
 
-	IEnumerator RestartLevel(float time)
+	IEnumerator DieAfter(float time)
 	{
 		yield return new WaitForSeconds(time);
 		// The roach keeps acting until the delay ends. After that, FixedUpdate returns at once and

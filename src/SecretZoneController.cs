@@ -7,7 +7,7 @@ public class SecretZoneController : MonoBehaviour
     /// <summary>
     /// Target alpha for the fade, 0.35 while the player is inside.
     /// </summary>
-    private float alterColor = 1f;
+    private float targetAlpha = 1f;
 
     // Start is called before the first frame update
     void Start()
@@ -18,7 +18,7 @@ public class SecretZoneController : MonoBehaviour
     // Late Update is called after every other update
     void LateUpdate()
     {
-        currentColor = new Color(sprite.color.r, sprite.color.g,sprite.color.b, alterColor);
+        currentColor = new Color(sprite.color.r, sprite.color.g,sprite.color.b, targetAlpha);
 
         // PingPong keeps the blend factor within 0 to 0.06, so each frame closes at most 6% of the
         // gap: from alpha 1 toward 0.35, at most 0.039.
@@ -30,7 +30,7 @@ public class SecretZoneController : MonoBehaviour
     {
         if(other.CompareTag("Player"))
         {
-            alterColor = 0.35f;
+            targetAlpha = 0.35f;
         }
     }
 
@@ -39,7 +39,7 @@ public class SecretZoneController : MonoBehaviour
     {
         if(other.CompareTag("Player"))
         {
-            alterColor = 1f;
+            targetAlpha = 1f;
         }
     }
 }

@@ -97,17 +97,17 @@ public class StaticTurretController : AbstractVulnerable, ILifeform
 		if(actualAngle >= fromAngle && actualAngle <= toAngle) {
 			// Cap the value to the required max value
 			actualAngle = (actualAngle >= 360? (actualAngle - 360): actualAngle);
-			var q = Quaternion.Euler(0, 0, actualAngle);
-			turretRotate.rotation = q;
+			var aimRotation = Quaternion.Euler(0, 0, actualAngle);
+			turretRotate.rotation = aimRotation;
 		
 			// Euler(Vector3.forward) is a 1° turn about z, so the spawn point and bullet use the
 			// aim angle plus 1°.
-			Quaternion rotationY = q * Quaternion.Euler(Vector3.forward);
-			turretRotate.transform.rotation = rotationY;
+			Quaternion bulletRotation = aimRotation * Quaternion.Euler(Vector3.forward);
+			turretRotate.transform.rotation = bulletRotation;
 			
 			var spawnPosition = transform.position + turretRotate.transform.right * 0.5f;
-			turretRotate.transform.rotation = q;
-			var bulletInstance = Instantiate(bullet, spawnPosition, rotationY);
+			turretRotate.transform.rotation = aimRotation;
+			var bulletInstance = Instantiate(bullet, spawnPosition, bulletRotation);
 			// Then the bullet is pushed forward by half its sprite width so it starts clear of the
 			// turret.
 			bulletInstance.GetComponent<LaserBeamController>().damage = damage;

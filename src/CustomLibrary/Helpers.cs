@@ -16,8 +16,8 @@ namespace CustomLibrary {
         public static Vector3 GetPointOnScreen() {
             // Gives a zero vector outside InGame and on handheld devices, so the ray then starts
             // from the screen corner.
-            Vector2 touchDeltaPosition = MatterInputManager.InputPosForMovement();
-            Ray ray = Camera.main.ScreenPointToRay(touchDeltaPosition);
+            Vector2 inputPosition = MatterInputManager.InputPosForMovement();
+            Ray ray = Camera.main.ScreenPointToRay(inputPosition);
 
             // This is the z = 0 plane where the 2D scene lies; the hit point is where the camera
             // ray meets it.
